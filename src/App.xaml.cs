@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RainforestExcavator
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,171 @@
+using System.Windows;
+using MahApps.Metro.Controls;
+using MahApps.Metro.Controls.Dialogs;
+using System.Windows.Controls;
+using System.Collections.Generic;
+using RainforestExcavator.Core;
+using RainforestExcavator.UI.Helpers;
+using System;
+using System.Text;
+
+namespace RainforestExcavator.UI
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : MetroWindow
+    {
+        /// <summary>
+        /// Filled in elsewhere; PurgeRainforest in the admin settings view model reads the selected
+        /// rows from toRainforest's testCaseDataGrid, so it must be set before that command runs.
+        /// </summary>
+        public Core.ToRainforest toRainforest;
+        public Core.RunsPage runsPage;
+        public Core.SignInControl signInControl;
+        public CustomDialog _customDialog;
+        public CustomDialog _errorDialog;
+        public CustomDialog _genericDialog;
+
+        public Window AdminSettingsWindow;
+
+
+
+        /// <summary>
+        /// Registers this window with the shared main view model so view models can reach its
+        /// dialogs and pages through ViewModelLocator.
+        /// </summary>
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            // Must run after InitializeComponent so the named controls exist when view models
+            // start using the window.
+            ViewModelLocator.MainWindowViewModel.MainWindow = this;
+        }
+
+        /// <summary>
+        /// Closing the main window ends the whole application, including an open admin settings
+        /// window.
+        /// </summary>
+        protected override void OnClosed(System.EventArgs e)
+        {
+            base.OnClosed(e);
+            Application.Current.Shutdown();
+        }
+
+        /// <summary>
+        /// Sets the default tab, then tries both server connections. If both succeed, the app is
+        /// signed in. If either fails, the sign-in control is shown in a dialog instead.
+        /// </summary>
+        private async void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            //default tab is "ToRainforest"  
+            Session.workingTab = ViewModelLocator.ToRFContentPageViewModel;
+            // The && stops early, so the crowd-testing check runs only when the test management
+            // connection succeeds.
+            if (Session.VSTSConnect(Session.GetVSTSAcessToken()) && Session.CheckRFConnectivity())
+            {
+                // The "LoginSuccessful" token is what DataVisualsViewModel listens for to reset
+                // its cost percentage.
+                RainforestExcavator.UI.Messenger.Messenger.Default.Send("Success", "LoginSuccessful");
+
+                // This assigns as well as tests: IsAdmin takes the session's admin flag, and the
+                // admin settings window is built only when that flag is true.
+                if (ViewModelLocator.MainWindowViewModel.IsAdmin = Session.IsItAdmin)
+                {
+                    ViewModelLocator.MainWindowViewModel.MainWindow.AdminSettingsWindow = new Core.AdminSettingWindow();
+                }
+            }
+            else
+            {
+                this.MetroDialogOptions.ColorScheme = MetroDialogColorScheme.Accented;
+                _customDialog = new CustomDialog();
+                MetroDialogSettings mySettings = new MetroDialogSettings()
+                {
+                    AffirmativeButtonText = "OK",
+                    AnimateShow = true,
+                    NegativeButtonText = "Go away!",
+                    FirstAuxiliaryButtonText = "Cancel"
+                };
+
+                Core.SignInControl _signInControl = new Core.SignInControl();
+                _customDialog.Content = _signInControl;
+                _signInControl = signInControl;
+                await this.ShowMetroDialogAsync(_customDialog);
+
+            }
+        }
+
+        /// <summary>
+        /// Builds one line per failed item, with the affected id and the message separated by a
+        /// tab, then shows it through the string overload.
+        /// </summary>
+        public void ShowErrorDialog(string title, List<ServiceException> errorList)
+        {
+            StringBuilder sb = new StringBuilder("The following Rainforest tests were not completed:\n\n");
+            foreach (ServiceException service in errorList)
+            {
+                sb.Append(string.Format("{0}\t{1}\n", service.AffectedId, service.Message));
+            }
+
+            ShowErrorDialog(title, sb.ToString());
+        }
+
+        /// <summary>
+        /// Content is pushed into the shared ErrorDialogContentViewModel, not the dialog itself, so
+        /// every error dialog shows whatever title and text were set last.
+        /// </summary>
+        public void ShowErrorDialog(string title, string content)
+        {
+            this.MetroDialogOptions.ColorScheme = MetroDialogColorScheme.Accented;
+            _errorDialog = new CustomDialog();
+            MetroDialogSettings mySettings = new MetroDialogSettings()
+            {
+                AffirmativeButtonText = "OK",
+                AnimateShow = true,
+                NegativeButtonText = "Go away!",
+                FirstAuxiliaryButtonText = "Cancel"
+            };
+
+            // _errorDialog is kept in a field because ErrorDialogContentViewModel's Dismiss hides
+            // the dialog through it.
+            Core.ErrorDialogContent errorDialog = new Core.ErrorDialogContent();
+            _errorDialog.Content = errorDialog;
+
+
+            ViewModelLocator.ErrorDialogContentViewModel.Title = title;
+            ViewModelLocator.ErrorDialogContentViewModel.Content = content;
+            this.ShowMetroDialogAsync(_errorDialog);
+        }
+
+        /// <summary>
+        /// Each call builds a fresh view model that carries the caller's confirm and cancel
+        /// commands. The caller owns genericCustomDialog and must keep it to hide the dialog later.
+        /// </summary>
+        public void ShowGenericDialogue(CustomDialog genericCustomDialog, string confirmationBtnContent, string cancellationBtnContent, string header, string message, CustomCommand confirmationCommand, CustomCommand cancellationCommand)
+        {
+            this.MetroDialogOptions.ColorScheme = MetroDialogColorScheme.Accented;
+            MetroDialogSettings mySettings = new MetroDialogSettings()
+            {
+                AffirmativeButtonText = "OK",
+                AnimateShow = true,
+                NegativeButtonText = "Go away!",
+                FirstAuxiliaryButtonText = "Cancel"
+            };
+
+            Core.GenericDialogue genericDialogue = new Core.GenericDialogue();
+
+            ViewModels.GenericDialogueViewModel genericDialogueViewModel = new ViewModels.GenericDialogueViewModel(confirmationCommand, cancellationCommand);
+            genericDialogue.DataContext = genericDialogueViewModel;
+            genericDialogueViewModel.ConfirmationBtnContent = "Start";
+            genericDialogueViewModel.CancellationBtnContent = "Cancel";
+            genericDialogueViewModel.Header = "PayUp";
+            genericDialogueViewModel.Message = "This action will incur cost.  Do you want to proceed?";
+
+            genericCustomDialog.Content = genericDialogue;
+            this.ShowMetroDialogAsync(genericCustomDialog);
+        }
+
+
+    }
+}
