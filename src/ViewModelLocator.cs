@@ -32,7 +32,7 @@ namespace RainforestExcavator
         /// <summary>
         /// Reads the field directly, so it relies on the same declaration order.
         /// </summary>
-        private static RunControllerViewModel toRFRunControllerViewModel = new RunControllerViewModel(toRFContentPageViewModel, isToRainforest: true);
+        private static RunControllerViewModel toRFRunControllerViewModel = new RunControllerViewModel(toRFContentPageViewModel, showUpdateBrowserToggle: true);
 
         private static DataVisualsViewModel runsDataVisualsViewModel = new DataVisualsViewModel();
         private static ErrorDialogContentViewModel errorDialogContentViewModel = new ErrorDialogContentViewModel();

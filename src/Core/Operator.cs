@@ -1,5 +1,4 @@
 using RainforestExcavator.Services;
-using RainforestExcavator.ViewModels;
 
 namespace RainforestExcavator.Core
 {

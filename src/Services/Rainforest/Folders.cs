@@ -1,7 +1,6 @@
 namespace RainforestExcavator.Services.Rainforest
 {
     using RainforestExcavator.Core;
-    using RainforestExcavator.Core.Extensions;
     using RainforestExcavator.Services.Rainforest.JsonObjects;
     using System;
     using System.Collections.Generic;

@@ -2,7 +2,6 @@ namespace RainforestExcavator.Services.Rainforest
 {
     using Microsoft.TeamFoundation.Common;
     using RainforestExcavator.Core;
-    using RainforestExcavator.Core.Extensions;
     using RainforestExcavator.Services.Rainforest.JsonObjects;
     using System;
     using System.Collections.Generic;

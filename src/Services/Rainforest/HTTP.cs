@@ -1,7 +1,6 @@
 namespace RainforestExcavator.Services.Rainforest
 {
     using RainforestExcavator.Core;
-    using RainforestExcavator.Core.Extensions;
     using System.Collections.Generic;
     using System.Net.Http;
 

@@ -1,6 +1,5 @@
 namespace RainforestExcavator.Services.Rainforest
 {
-    using RainforestExcavator.Core.Extensions;
     using RainforestExcavator.Services.Rainforest.JsonObjects;
     using System;
     using System.Collections.Generic;

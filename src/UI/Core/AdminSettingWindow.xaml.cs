@@ -1,7 +1,7 @@
 using MahApps.Metro.Controls;
 using RainforestExcavator.UI.ViewModels;
 
-namespace RainforestExcavator.UI.Core
+namespace RainforestExcavator.Core
 {
     /// <summary>
     /// Interaction logic for AdminSettingWindow.xaml

@@ -11,6 +11,7 @@ namespace RainforestExcavator.UI.ViewModels
     using System.Windows.Input;
     using System.Windows.Threading;
     using Core;
+    using Helpers;
     using Extensions;
     using MahApps.Metro.Controls.Dialogs;
     using Microsoft.TeamFoundation.Common;

@@ -3,6 +3,7 @@ namespace RainforestExcavator.UI.ViewModels
     using System.IO;
     using System.Windows.Input;
     using Core;
+    using Helpers;
     using MahApps.Metro.Controls.Dialogs;
 
     /// <summary>

@@ -3,6 +3,7 @@ namespace RainforestExcavator.UI.ViewModels
     using MahApps.Metro.Controls.Dialogs;
     using Operations;
     using RainforestExcavator.Core;
+    using RainforestExcavator.UI.Helpers;
     using RainforestExcavator.UI.Messenger;
     using RainforestExcavator.Services.TFS;
     using System;

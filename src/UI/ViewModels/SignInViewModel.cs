@@ -1,8 +1,8 @@
 namespace RainforestExcavator.UI.ViewModels
 {
     using MahApps.Metro.Controls.Dialogs;
-    using RainforestExcavator.Services.RF;
     using RainforestExcavator.Services.TFS;
+    using RainforestExcavator.UI.Helpers;
     using RainforestExcavator.UI.Messenger;
     using System.Windows;
     using System.Windows.Input;

@@ -3,7 +3,6 @@ namespace RainforestExcavator.Services.Rainforest.JsonObjects
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using RainforestExcavator.Core;
-    using RainforestExcavator.Core.Extensions;
     using RainforestExcavator.Services;
     using System.Collections.Generic;
 

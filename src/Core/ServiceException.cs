@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+
+namespace RainforestExcavator.Core
+{
+    /// <summary>
+    /// A failure the user is told about. Message is the given message, else the text of the Error.
+    /// </summary>
+    public class ServiceException : Exception
+    {
+        private static readonly Dictionary<Error, string> Texts = new Dictionary<Error, string>
+        {
+            { Error.Undetermined, "Rainforest sent a response that could not be read." },
+            { Error.InvalidTabVarFormatting, "A data seed line has a badly formed ${...} variable." },
+            { Error.HeaderVarDoesNotExist, "A data seed line uses a variable that its header does not name." },
+            { Error.UnhandledProjectName, "The project has no Rainforest short name." },
+            { Error.CustomVariableNameDescBlank, "A custom variable needs a name and a description." },
+            { Error.CustomVariableValueBlank, "Rainforest refused the variable: a value is blank." },
+            { Error.CustomVariableDoesNotExist, "The custom variable does not exist in Rainforest." },
+            { Error.FailedRunStart, "Rainforest could not start the run." },
+            { Error.EmptyExpectedResult, "A test step has no expected result." }
+        };
+
+        private readonly string message;
+
+        public Error Error { get; }
+        public string AffectedId { get; set; }
+        public override string Message => message ?? Texts[Error];
+
+        public ServiceException(Error error, string affectedId = null, string message = null)
+        {
+            Error = error;
+            AffectedId = affectedId;
+            this.message = message;
+        }
+    }
+}
