@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
-using RainforestExcavator.Services.Rainforest.JsonObjects;
+using System.IO;
+using RainforestExcavator.Core;
+using RainforestExcavator.Services.Rainforest;
 using RainforestExcavator.UI.ViewModels;
 
 namespace RainforestExcavator
@@ -11,7 +13,6 @@ namespace RainforestExcavator
     /// </summary>
     public class Session
     {
-        private const string RainforestIssue = "Rainforest stand-in server, the API address setting, and the dashboard jobs";
         private const string TfsIssue = "TFS stand-in, VSTS sign-in, and browsing projects, plans, suites and test cases";
 
         public static ContentPageViewModel workingTab;
@@ -21,9 +22,37 @@ namespace RainforestExcavator
         public Services.Rainforest.JsonObjects.Environment workingEnvironment;
         public KeyValuePair<string, string> workingSmartFolder;
 
-        public static string GetRFClientToken() => throw new NotImplementedException(RainforestIssue);
-        public static void ReplaceRFToken(string token) => throw new NotImplementedException(RainforestIssue);
-        public static bool CheckRFConnectivity() => throw new NotImplementedException(RainforestIssue);
+        private static string rfToken;
+
+        /// <summary>
+        /// The Rainforest client token, kept in Filepaths.RFTokenFile between starts; "" when none.
+        /// </summary>
+        public static string GetRFClientToken() => rfToken ?? (rfToken = ReadToken(Filepaths.RFTokenFile));
+
+        public static void ReplaceRFToken(string token)
+        {
+            rfToken = token ?? "";
+            File.WriteAllText(Filepaths.RFTokenFile, rfToken);
+        }
+
+        /// <summary>
+        /// True when a Rainforest call with the stored token succeeds.
+        /// </summary>
+        public static bool CheckRFConnectivity()
+        {
+            try
+            {
+                Usage.Get();
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        private static string ReadToken(string file) => File.Exists(file) ? File.ReadAllText(file).Trim() : "";
+
         public static string GetVSTSAcessToken() => throw new NotImplementedException(TfsIssue);
         public static void ReplaceVSTSToken(string token) => throw new NotImplementedException(TfsIssue);
         public static bool VSTSConnect(string token) => throw new NotImplementedException(TfsIssue);

@@ -13,6 +13,8 @@ namespace RainforestExcavator.Core
         CustomVariableValueBlank,
         CustomVariableDoesNotExist,
         FailedRunStart,
-        EmptyExpectedResult
+        EmptyExpectedResult,
+        SmartFolderTagBlank,
+        FailedSmartFolderCreate
     }
 }

@@ -10,6 +10,8 @@ namespace RainforestExcavator.Core
         public static readonly string AggrStateFile = $@"{BaseDir}\AggrState.txt";
         public static readonly string VerbOutFile = $@"{OutDir}\dataseedInstructions.csv";
         public static readonly string GenericOutFile = $@"{OutDir}\genericUserPool.csv";
+        public static readonly string RFTokenFile = $@"{BaseDir}\RFToken.txt";
+        public static readonly string VSTSTokenFile = $@"{BaseDir}\VSTSToken.txt";
 
         /// <summary>
         /// Mutable and starts at OutDir; the fixed output files above stay under OutDir whatever

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.TeamFoundation.TestManagement.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using RainforestExcavator.Core.Data;
+using RainforestExcavator.Services.Rainforest;
 using RainforestExcavator.Services.Rainforest.JsonObjects;
 using RainforestExcavator.Services.TFS;
 using RainforestExcavator.UI.ViewModels.Operations;
@@ -17,7 +19,6 @@ namespace RainforestExcavator.Core
     /// </summary>
     public class Operations
     {
-        private const string RainforestIssue = "Rainforest stand-in server, the API address setting, and the dashboard jobs";
         private const string TfsIssue = "TFS stand-in, VSTS sign-in, and browsing projects, plans, suites and test cases";
         private const string CopyIssue = "Copy TFS test cases to Rainforest, and the admin purge";
         private const string RunsIssue = "Rainforest runs: start, abort, sync results into TFS, preview";
@@ -42,15 +43,65 @@ namespace RainforestExcavator.Core
         public Task SaveResults(string runId, int suiteId) => throw new NotImplementedException(RunsIssue);
         public string GeneratePreviewUrl(string rfId, string browser) => throw new NotImplementedException(RunsIssue);
 
-        public IEnumerable<RunInfo> GetRainforestRuns(int count) => throw new NotImplementedException(RainforestIssue);
-        public UsageStats GetAccountUsage() => throw new NotImplementedException(RainforestIssue);
-        public void CreateSmartFolder(string title, List<Logic> logic) => throw new NotImplementedException(RainforestIssue);
-        public void UpdateSmartFolder(string folderId, string title, List<Logic> logic) => throw new NotImplementedException(RainforestIssue);
-        public void DeleteSmartFolder(Folder folder) => throw new NotImplementedException(RainforestIssue);
-        public IEnumerable<Generator> GetGenerators(string type) => throw new NotImplementedException(RainforestIssue);
-        public Task<Generator> CreateCustomVariable(string name, string description, Dictionary<string, string> data) => throw new NotImplementedException(RainforestIssue);
-        public Task<Generator> UpdateCustomVariable(int id, string name, string description, Dictionary<string, string> data) => throw new NotImplementedException(RainforestIssue);
-        public void DeleteGenerator(int id) => throw new NotImplementedException(RainforestIssue);
+        /// <summary>
+        /// The newest count runs, newest first.
+        /// </summary>
+        public IEnumerable<RunInfo> GetRainforestRuns(int count) => Runs.GetMultiple(count, 1);
+
+        public UsageStats GetAccountUsage() => Usage.Get();
+
+        /// <summary>
+        /// Creates the folder with its first condition, then sets the rest of its logic.
+        /// </summary>
+        public void CreateSmartFolder(string title, List<Logic> logic)
+        {
+            if (logic.Any(condition => string.IsNullOrWhiteSpace(condition.tag)))
+            {
+                throw new ServiceException(Error.SmartFolderTagBlank);
+            }
+
+            try
+            {
+                var folder = Folders.Create(title, logic[0].inclusive, logic[0].tag);
+                if (logic.Count > 1)
+                {
+                    Folders.Update(folder.id, title, WithoutLastOperator(logic));
+                }
+            }
+            catch (HttpException e)
+            {
+                throw new ServiceException(Error.FailedSmartFolderCreate, null, e.Message);
+            }
+        }
+
+        public void UpdateSmartFolder(string folderId, string title, List<Logic> logic)
+        {
+            Folders.Update(folderId, title, WithoutLastOperator(logic));
+        }
+
+        public void DeleteSmartFolder(Folder folder) => Folders.Delete(folder.id);
+
+        public IEnumerable<Generator> GetGenerators(string type) => Generators.GetAll().Where(generator => generator.generator_type == type);
+
+        public Task<Generator> CreateCustomVariable(string name, string description, Dictionary<string, string> data)
+        {
+            return Task.Run(() => Generators.CreateCustom(name, description, data));
+        }
+
+        public Task<Generator> UpdateCustomVariable(int id, string name, string description, Dictionary<string, string> data)
+        {
+            return Task.Run(() => Generators.UpdateCustom(id, name, description, data));
+        }
+
+        public void DeleteGenerator(int id) => Generators.Delete(id);
+
+        /// <summary>
+        /// The service takes no operator after the last condition.
+        /// </summary>
+        private static List<Logic> WithoutLastOperator(List<Logic> logic)
+        {
+            return logic.Select((condition, i) => new Logic(condition.tag, condition.inclusive, i == logic.Count - 1 ? null : condition.@operator)).ToList();
+        }
 
         public void PurgeLocalFileRepo() => throw new NotImplementedException(SeedIssue);
         public StateEnum GetAggregateState() => throw new NotImplementedException(SeedIssue);

@@ -18,7 +18,9 @@ namespace RainforestExcavator.Core
             { Error.CustomVariableValueBlank, "Rainforest refused the variable: a value is blank." },
             { Error.CustomVariableDoesNotExist, "The custom variable does not exist in Rainforest." },
             { Error.FailedRunStart, "Rainforest could not start the run." },
-            { Error.EmptyExpectedResult, "A test step has no expected result." }
+            { Error.EmptyExpectedResult, "A test step has no expected result." },
+            { Error.SmartFolderTagBlank, "Every condition of a smart folder needs a tag." },
+            { Error.FailedSmartFolderCreate, "Rainforest could not create the smart folder." }
         };
 
         private readonly string message;

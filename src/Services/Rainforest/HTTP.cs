@@ -2,6 +2,7 @@ namespace RainforestExcavator.Services.Rainforest
 {
     using RainforestExcavator.Core;
     using System.Collections.Generic;
+    using System.Configuration;
     using System.Net.Http;
 
     public class HTTP
@@ -19,10 +20,15 @@ namespace RainforestExcavator.Services.Rainforest
             }
         }
 
+        /// <summary>
+        /// The API base that every relative uri goes to, read from the RainforestApiBase setting.
+        /// </summary>
+        public static string BaseAddress = ConfigurationManager.AppSettings["RainforestApiBase"];
+
         public static string MakeRequest(System.Net.Http.HttpMethod method, string uri, Dictionary<string, string> headers = null, string content = null)
         {
-            // The uri argument is relative. Every request goes to this fixed API base.
-            HttpRequestMessage message = new HttpRequestMessage(method, "https://app.rainforestqa.com:443/api/" + uri);
+            // The uri argument is relative to BaseAddress.
+            HttpRequestMessage message = new HttpRequestMessage(method, BaseAddress + uri);
             HttpResponseMessage response;
 
             if (headers != null)
