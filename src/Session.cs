@@ -1,6 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
+using System.Linq;
+using Microsoft.TeamFoundation.Client;
+using Microsoft.TeamFoundation.Framework.Client;
+using Microsoft.TeamFoundation.Framework.Common;
+using Microsoft.VisualStudio.Services.Common;
 using RainforestExcavator.Core;
 using RainforestExcavator.Services.Rainforest;
 using RainforestExcavator.UI.ViewModels;
@@ -13,7 +19,21 @@ namespace RainforestExcavator
     /// </summary>
     public class Session
     {
-        private const string TfsIssue = "TFS stand-in, VSTS sign-in, and browsing projects, plans, suites and test cases";
+        /// <summary>
+        /// The TFS groups whose members administer this program and may start paid runs.
+        /// </summary>
+        private const string AdminGroup = "Rainforest Excavator Admins";
+        private const string RainforestSecurityGroup = "Rainforest Security Group";
+
+        /// <summary>
+        /// The TFS collection to sign in to, read from the TfsCollection setting.
+        /// </summary>
+        public static string CollectionAddress = ConfigurationManager.AppSettings["TfsCollection"];
+
+        /// <summary>
+        /// The signed-in TFS collection; null when signed out.
+        /// </summary>
+        public static TfsTeamProjectCollection Collection { get; private set; }
 
         public static ContentPageViewModel workingTab;
         public static bool IsItAdmin { get; private set; }
@@ -53,10 +73,58 @@ namespace RainforestExcavator
 
         private static string ReadToken(string file) => File.Exists(file) ? File.ReadAllText(file).Trim() : "";
 
-        public static string GetVSTSAcessToken() => throw new NotImplementedException(TfsIssue);
-        public static void ReplaceVSTSToken(string token) => throw new NotImplementedException(TfsIssue);
-        public static bool VSTSConnect(string token) => throw new NotImplementedException(TfsIssue);
-        public static bool IsVSTSConnected() => throw new NotImplementedException(TfsIssue);
-        public static void VSTSDisconnect() => throw new NotImplementedException(TfsIssue);
+        private static string vstsToken;
+
+        /// <summary>
+        /// The VSTS access token, kept in Filepaths.VSTSTokenFile between starts; "" when none.
+        /// </summary>
+        public static string GetVSTSAcessToken() => vstsToken ?? (vstsToken = ReadToken(Filepaths.VSTSTokenFile));
+
+        public static void ReplaceVSTSToken(string token)
+        {
+            vstsToken = token ?? "";
+            File.WriteAllText(Filepaths.VSTSTokenFile, vstsToken);
+        }
+
+        /// <summary>
+        /// Signs in to the TFS collection with the token and reads the signed-in identity's groups.
+        /// </summary>
+        public static bool VSTSConnect(string token)
+        {
+            if (string.IsNullOrEmpty(token))
+            {
+                return false;
+            }
+
+            try
+            {
+                var collection = new TfsTeamProjectCollection(new Uri(CollectionAddress), new VssCredentials(new VssBasicCredential(string.Empty, token)));
+                collection.EnsureAuthenticated();
+                var identities = collection.GetService<IIdentityManagementService>();
+                IsItAdmin = IsMember(identities, AdminGroup, collection.AuthorizedIdentity);
+                RainforestSecurityMember = IsMember(identities, RainforestSecurityGroup, collection.AuthorizedIdentity);
+                Collection = collection;
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public static bool IsVSTSConnected() => Collection != null;
+
+        public static void VSTSDisconnect()
+        {
+            Collection = null;
+            IsItAdmin = false;
+            RainforestSecurityMember = false;
+        }
+
+        private static bool IsMember(IIdentityManagementService identities, string groupName, TeamFoundationIdentity identity)
+        {
+            var group = identities.ReadIdentity(IdentitySearchFactor.DisplayName, groupName, MembershipQuery.Expanded, ReadIdentityOptions.None);
+            return group != null && group.Members.Contains(identity.Descriptor);
+        }
     }
 }

@@ -15,6 +15,11 @@ namespace RainforestExcavator.Core
         FailedRunStart,
         EmptyExpectedResult,
         SmartFolderTagBlank,
-        FailedSmartFolderCreate
+        FailedSmartFolderCreate,
+        EnvironmentNotFound,
+        EnvironmentAmbiguous,
+        SmartFolderTagMissing,
+        SmartFolderTagRepeated,
+        SmartFolderNotFound
     }
 }

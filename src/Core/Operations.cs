@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.TeamFoundation.TestManagement.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
@@ -19,7 +20,6 @@ namespace RainforestExcavator.Core
     /// </summary>
     public class Operations
     {
-        private const string TfsIssue = "TFS stand-in, VSTS sign-in, and browsing projects, plans, suites and test cases";
         private const string CopyIssue = "Copy TFS test cases to Rainforest, and the admin purge";
         private const string RunsIssue = "Rainforest runs: start, abort, sync results into TFS, preview";
         private const string SeedIssue = "Data seeding: compile the seed files, upload them as tabular variables";
@@ -27,13 +27,140 @@ namespace RainforestExcavator.Core
         public TFS TFS { get; set; }
         public Session Session { get; set; }
 
-        public Task<IEnumerable<Project>> GetProjects() => throw new NotImplementedException(TfsIssue);
-        public Task<IEnumerable<ITestPlan>> GetTestPlans(Project project) => throw new NotImplementedException(TfsIssue);
-        public Task<CustomTreeViewItem> GenerateSuiteTreeRoot(ITestPlan plan) => throw new NotImplementedException(TfsIssue);
-        public Task<CustomTreeViewItem> PopulateChildren(CustomTreeViewItem item, bool refresh) => throw new NotImplementedException(TfsIssue);
-        public Task<ObservableCollection<TestCaseTableData>> GenerateGridData(int suiteId, int maxLookups) => throw new NotImplementedException(TfsIssue);
-        public Environment FindEnvironmentMatch(string envTag) => throw new NotImplementedException(TfsIssue);
-        public KeyValuePair<string, string> FindSmartFolderPair(int suiteId, List<string> suiteTags) => throw new NotImplementedException(TfsIssue);
+        public Task<IEnumerable<Project>> GetProjects() => Task.Run(() => TFS.GetProjects());
+
+        public Task<IEnumerable<ITestPlan>> GetTestPlans(Project project) => Task.Run(() => TFS.GetTestPlans(project));
+
+        /// <summary>
+        /// The plan's root suite with all the suites below it.
+        /// </summary>
+        public Task<CustomTreeViewItem> GenerateSuiteTreeRoot(ITestPlan plan)
+        {
+            return Task.Run(() => FillTreeItem(new CustomTreeViewItem { suiteId = plan.RootSuite.Id }, plan.RootSuite));
+        }
+
+        /// <summary>
+        /// Reads the item's suite anew: its title, tags and the suites below it.
+        /// </summary>
+        public Task<CustomTreeViewItem> PopulateChildren(CustomTreeViewItem item, bool refresh)
+        {
+            return Task.Run(() => FillTreeItem(item, TFS.GetSuite(item.suiteId)));
+        }
+
+        private CustomTreeViewItem FillTreeItem(CustomTreeViewItem item, ITestSuiteBase suite)
+        {
+            item.Title = suite.Title;
+            item.suiteTags = TFS.GetTags(TFS.GetWorkItem(suite.Id));
+            item.Children = ((suite as IStaticTestSuite)?.SubSuites ?? Enumerable.Empty<ITestSuiteBase>())
+                .Select(subSuite => FillTreeItem(new CustomTreeViewItem { suiteId = subSuite.Id }, subSuite))
+                .ToList();
+            return item;
+        }
+
+        /// <summary>
+        /// A row per test case of the suite, with at most maxLookups Rainforest look-ups at once.
+        /// </summary>
+        public Task<ObservableCollection<TestCaseTableData>> GenerateGridData(int suiteId, int maxLookups)
+        {
+            return Task.Run(async () =>
+            {
+                var suite = TFS.GetSuite(suiteId);
+                var outcomes = TFS.GetOutcomes(suite);
+                var lookups = new SemaphoreSlim(maxLookups);
+
+                var rows = await Task.WhenAll(suite.TestCases.Select(async entry =>
+                {
+                    var testCase = entry.TestCase;
+                    outcomes.TryGetValue(testCase.Id, out var outcome);
+                    var row = new TestCaseTableData
+                    {
+                        Id = testCase.Id,
+                        Title = testCase.Title,
+                        RFID = Parse.ExtractIdFromTags("RFID", TFS.GetTags(testCase.WorkItem)) ?? "",
+                        Result = outcome == TestOutcome.None || outcome == TestOutcome.Unspecified ? "" : outcome.ToString(),
+                        HasDataSeed = testCase.Attachments.Any(attachment => attachment.Name.EndsWith(".csv", StringComparison.OrdinalIgnoreCase))
+                    };
+
+                    if (row.RFID != "")
+                    {
+                        await lookups.WaitAsync();
+                        try
+                        {
+                            var test = await Task.Run(() => Tests.GetSingle(row.RFID));
+                            row.StepCount = test.elements?.Count ?? 0;
+                            row.BrowserCount = test.browsers?.Count ?? 0;
+                        }
+                        catch (HttpException)
+                        {
+                            // Rainforest no longer has the test: its counts stay 0.
+                        }
+                        finally
+                        {
+                            lookups.Release();
+                        }
+                    }
+                    return row;
+                }));
+
+                return new ObservableCollection<TestCaseTableData>(rows);
+            });
+        }
+
+        /// <summary>
+        /// The one Rainforest environment named by an "env:name" tag, compared without case; null
+        /// for no tag.
+        /// </summary>
+        public Environment FindEnvironmentMatch(string envTag)
+        {
+            if (envTag == null)
+            {
+                return null;
+            }
+
+            var name = envTag.Substring(envTag.ToLower().IndexOf("env:") + 4).Trim();
+            var matches = Environments.GetAll().Where(environment => string.Equals(environment.name, name, StringComparison.OrdinalIgnoreCase)).ToList();
+
+            if (matches.Count == 0)
+            {
+                throw new ServiceException(Error.EnvironmentNotFound);
+            }
+            if (matches.Count > 1)
+            {
+                throw new ServiceException(Error.EnvironmentAmbiguous);
+            }
+            return matches[0];
+        }
+
+        /// <summary>
+        /// The suite's smart folder, named by its SFID tag, as (title, id).
+        /// </summary>
+        public KeyValuePair<string, string> FindSmartFolderPair(int suiteId, List<string> suiteTags)
+        {
+            string folderId;
+            try
+            {
+                folderId = Parse.ExtractIdFromTags("SFID", suiteTags);
+            }
+            catch (InvalidOperationException)
+            {
+                throw new ServiceException(Error.SmartFolderTagRepeated, suiteId.ToString());
+            }
+
+            if (folderId == null)
+            {
+                throw new ServiceException(Error.SmartFolderTagMissing, suiteId.ToString());
+            }
+
+            try
+            {
+                var folder = Folders.GetSingle(folderId);
+                return new KeyValuePair<string, string>(folder.title, folder.id);
+            }
+            catch (HttpException)
+            {
+                throw new ServiceException(Error.SmartFolderNotFound, suiteId.ToString());
+            }
+        }
 
         public Task<List<ServiceException>> CopyTestToRainforest(List<int> tfsIds, List<string> browsers) => throw new NotImplementedException(CopyIssue);
         public void PurgeFromRF(List<TestCaseTableData> cases) => throw new NotImplementedException(CopyIssue);

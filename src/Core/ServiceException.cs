@@ -20,7 +20,12 @@ namespace RainforestExcavator.Core
             { Error.FailedRunStart, "Rainforest could not start the run." },
             { Error.EmptyExpectedResult, "A test step has no expected result." },
             { Error.SmartFolderTagBlank, "Every condition of a smart folder needs a tag." },
-            { Error.FailedSmartFolderCreate, "Rainforest could not create the smart folder." }
+            { Error.FailedSmartFolderCreate, "Rainforest could not create the smart folder." },
+            { Error.EnvironmentNotFound, "Rainforest has no environment named as the suite's env: tag." },
+            { Error.EnvironmentAmbiguous, "Several Rainforest environments are named as the suite's env: tag." },
+            { Error.SmartFolderTagMissing, "Error: No smart folder tag (SFID<folder id>) found." },
+            { Error.SmartFolderTagRepeated, "Error: The suite has more than one smart folder tag." },
+            { Error.SmartFolderNotFound, "Error: Rainforest has no smart folder with the suite's SFID." }
         };
 
         private readonly string message;
