@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.TeamFoundation.TestManagement.Client;
@@ -20,7 +21,6 @@ namespace RainforestExcavator.Core
     /// </summary>
     public class Operations
     {
-        private const string CopyIssue = "Copy TFS test cases to Rainforest, and the admin purge";
         private const string RunsIssue = "Rainforest runs: start, abort, sync results into TFS, preview";
         private const string SeedIssue = "Data seeding: compile the seed files, upload them as tabular variables";
 
@@ -162,8 +162,102 @@ namespace RainforestExcavator.Core
             }
         }
 
-        public Task<List<ServiceException>> CopyTestToRainforest(List<int> tfsIds, List<string> browsers) => throw new NotImplementedException(CopyIssue);
-        public void PurgeFromRF(List<TestCaseTableData> cases) => throw new NotImplementedException(CopyIssue);
+        /// <summary>
+        /// Copies each TFS test case to Rainforest, going on after a failure; returns the failures.
+        /// </summary>
+        public Task<List<ServiceException>> CopyTestToRainforest(List<int> tfsIds, List<string> browsers)
+        {
+            return Task.Run(() =>
+            {
+                var failures = new List<ServiceException>();
+                var copiedSharedSteps = new Dictionary<int, int>();
+                foreach (var tfsId in tfsIds)
+                {
+                    try
+                    {
+                        CopyToRainforest(TFS.GetTestCase(tfsId), browsers, copiedSharedSteps);
+                    }
+                    catch (ServiceException e)
+                    {
+                        e.AffectedId = tfsId.ToString();
+                        failures.Add(e);
+                    }
+                }
+                return failures;
+            });
+        }
+
+        /// <summary>
+        /// Copies a test case or shared steps into the Rainforest test that its RFID tag names, or
+        /// into a new one that the tag then names; returns the Rainforest test id. Shared steps are
+        /// copied once per call and referred to from the test.
+        /// </summary>
+        private int CopyToRainforest(ITestBase item, List<string> browsers, Dictionary<int, int> copiedSharedSteps)
+        {
+            var elements = item.Actions.Select(action =>
+            {
+                if (action is ISharedStepReference reference)
+                {
+                    var sharedStep = reference.FindSharedStep();
+                    if (!copiedSharedSteps.TryGetValue(sharedStep.Id, out var sharedTestId))
+                    {
+                        copiedSharedSteps[sharedStep.Id] = sharedTestId = CopyToRainforest(sharedStep, browsers, copiedSharedSteps);
+                    }
+                    return new TestElement(new ElementDocumentation(sharedTestId, sharedStep.Title, null), false);
+                }
+                var step = (ITestStep)action;
+                return new TestElement(new ElementDocumentation(null, step.Title.ToPlainText(), step.ExpectedResult.ToPlainText()), false);
+            }).ToList();
+
+            var workItem = item.WorkItem;
+            var tags = TFS.GetTags(workItem);
+            var test = FindRainforestTest(Parse.ExtractIdFromTags("RFID", tags));
+            if (test == null)
+            {
+                test = Tests.Create(item.Title);
+                TFS.SaveTags(workItem, tags.Where(tag => !tag.StartsWith("RFID")).Concat(new[] { "RFID" + test.id }));
+            }
+
+            test.title = item.Title;
+            test.elements = elements;
+            if (!test.tags.Contains("TFSID" + item.Id))
+            {
+                test.tags.Add("TFSID" + item.Id);
+            }
+            if (browsers.Any())
+            {
+                test.browsers = browsers;
+            }
+            return int.Parse(Tests.UpdateSingle(test).id);
+        }
+
+        /// <summary>
+        /// The Rainforest test of that id; null for no id or a test Rainforest no longer has.
+        /// </summary>
+        private static Test FindRainforestTest(string rfId)
+        {
+            try
+            {
+                return rfId == null ? null : Tests.GetSingle(rfId);
+            }
+            catch (HttpException e) when (e.StatusCode == HttpStatusCode.NotFound)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Deletes the Rainforest test of each case that has one, and the case's RFID tag.
+        /// </summary>
+        public void PurgeFromRF(List<TestCaseTableData> cases)
+        {
+            foreach (var row in cases.Where(row => row.RFID != ""))
+            {
+                Tests.Delete(row.RFID);
+                var workItem = TFS.GetWorkItem(row.Id);
+                TFS.SaveTags(workItem, TFS.GetTags(workItem).Where(tag => !tag.StartsWith("RFID")));
+            }
+        }
 
         public Task<string> CreateRun(int suiteId, List<string> rfIds, List<string> browsers, string description) => throw new NotImplementedException(RunsIssue);
         public void AbortRun(string runId) => throw new NotImplementedException(RunsIssue);
