@@ -20,6 +20,10 @@ namespace RainforestExcavator.Core
         EnvironmentAmbiguous,
         SmartFolderTagMissing,
         SmartFolderTagRepeated,
-        SmartFolderNotFound
+        SmartFolderNotFound,
+        FailedRunAbort,
+        RunNotFinished,
+        RunAborted,
+        NoRunResult
     }
 }

@@ -21,7 +21,6 @@ namespace RainforestExcavator.Core
     /// </summary>
     public class Operations
     {
-        private const string RunsIssue = "Rainforest runs: start, abort, sync results into TFS, preview";
         private const string SeedIssue = "Data seeding: compile the seed files, upload them as tabular variables";
 
         public TFS TFS { get; set; }
@@ -259,10 +258,78 @@ namespace RainforestExcavator.Core
             }
         }
 
-        public Task<string> CreateRun(int suiteId, List<string> rfIds, List<string> browsers, string description) => throw new NotImplementedException(RunsIssue);
-        public void AbortRun(string runId) => throw new NotImplementedException(RunsIssue);
-        public Task SaveResults(string runId, int suiteId) => throw new NotImplementedException(RunsIssue);
-        public string GeneratePreviewUrl(string rfId, string browser) => throw new NotImplementedException(RunsIssue);
+        /// <summary>
+        /// Starts a Rainforest run of the tests in the working smart folder (null browsers: the
+        /// tests' own) and tags the suite with its RUNID; returns the run id.
+        /// </summary>
+        public Task<string> CreateRun(int suiteId, List<string> rfIds, List<string> browsers, string description)
+        {
+            return Task.Run(() =>
+            {
+                var run = Runs.Create(Session.workingSmartFolder.Value, rfIds, browsers, description);
+                var suite = TFS.GetWorkItem(suiteId);
+                TFS.SaveTags(suite, TFS.GetTags(suite).Concat(new[] { "RUNID" + run.id }));
+                return run.id.ToString();
+            });
+        }
+
+        public void AbortRun(string runId)
+        {
+            try
+            {
+                Runs.Abort(runId);
+            }
+            catch (HttpException e)
+            {
+                throw new ServiceException(Error.FailedRunAbort, runId, e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Once the run has finished, drops the suite's RUNID tag and records the result of each of
+        /// the suite's test cases that ran on its TFS test point: failed when any browser failed.
+        /// </summary>
+        public Task SaveResults(string runId, int suiteId)
+        {
+            return Task.Run(() =>
+            {
+                var run = Runs.GetSingle(runId);
+                if (run.state != "complete" && run.state != "aborted")
+                {
+                    throw new ServiceException(Error.RunNotFinished, runId);
+                }
+
+                var suiteItem = TFS.GetWorkItem(suiteId);
+                TFS.SaveTags(suiteItem, TFS.GetTags(suiteItem).Where(tag => tag != "RUNID" + runId));
+                if (run.state == "aborted")
+                {
+                    throw new ServiceException(Error.RunAborted, runId);
+                }
+
+                var suite = TFS.GetSuite(suiteId);
+                var outcomes = new Dictionary<int, TestOutcome>();
+                foreach (var testCase in suite.TestCases.Select(entry => entry.TestCase))
+                {
+                    var rfId = Parse.ExtractIdFromTags("RFID", TFS.GetTags(testCase.WorkItem));
+                    var results = rfId == null ? new List<HistoryEntry>() : Tests.GetHistory(rfId).Where(entry => entry.run_id == run.id).ToList();
+                    if (results.Any())
+                    {
+                        outcomes[testCase.Id] = results.Any(entry => entry.result == "failed") ? TestOutcome.Failed : TestOutcome.Passed;
+                    }
+                }
+                TFS.RecordOutcomes(suite, outcomes);
+            });
+        }
+
+        /// <summary>
+        /// The web address of the test's result on that browser in the newest run it had there.
+        /// </summary>
+        public string GeneratePreviewUrl(string rfId, string browser)
+        {
+            var newest = Tests.GetHistory(rfId).Where(entry => entry.browser == browser).OrderByDescending(entry => entry.run_id).FirstOrDefault()
+                ?? throw new ServiceException(Error.NoRunResult, rfId);
+            return $"https://app.rainforestqa.com/runs/{newest.run_id}/tests/{rfId}/browsers/{browser}";
+        }
 
         /// <summary>
         /// The newest count runs, newest first.

@@ -25,7 +25,11 @@ namespace RainforestExcavator.Core
             { Error.EnvironmentAmbiguous, "Several Rainforest environments are named as the suite's env: tag." },
             { Error.SmartFolderTagMissing, "Error: No smart folder tag (SFID<folder id>) found." },
             { Error.SmartFolderTagRepeated, "Error: The suite has more than one smart folder tag." },
-            { Error.SmartFolderNotFound, "Error: Rainforest has no smart folder with the suite's SFID." }
+            { Error.SmartFolderNotFound, "Error: Rainforest has no smart folder with the suite's SFID." },
+            { Error.FailedRunAbort, "Rainforest could not abort the run." },
+            { Error.RunNotFinished, "The run has not finished yet; sync its results once it is complete." },
+            { Error.RunAborted, "The run was aborted, so it has no results to sync." },
+            { Error.NoRunResult, "The test has no run result on that browser yet." }
         };
 
         private readonly string message;

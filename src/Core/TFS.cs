@@ -40,9 +40,35 @@ namespace RainforestExcavator.Core
         /// </summary>
         public Dictionary<int, TestOutcome> GetOutcomes(ITestSuiteBase suite)
         {
-            return suite.Plan.QueryTestPoints($"SELECT * FROM TestPoint WHERE SuiteId = {suite.Id}")
-                .ToDictionary(point => point.TestCaseId, point => point.MostRecentResultOutcome);
+            return GetTestPoints(suite).ToDictionary(point => point.TestCaseId, point => point.MostRecentResultOutcome);
         }
+
+        /// <summary>
+        /// Records the outcomes, by test case id, on the suite's test points as one TFS test run.
+        /// </summary>
+        public void RecordOutcomes(ITestSuiteBase suite, Dictionary<int, TestOutcome> outcomes)
+        {
+            if (!outcomes.Any())
+            {
+                return;
+            }
+
+            var run = suite.Plan.CreateTestRun(false);
+            foreach (var point in GetTestPoints(suite).Where(point => outcomes.ContainsKey(point.TestCaseId)))
+            {
+                run.AddTestPoint(point, null);
+            }
+            run.Save();
+
+            foreach (var result in run.QueryResults())
+            {
+                result.Outcome = outcomes[result.TestCaseId];
+                result.State = TestResultState.Completed;
+                result.Save();
+            }
+        }
+
+        private static IEnumerable<ITestPoint> GetTestPoints(ITestSuiteBase suite) => suite.Plan.QueryTestPoints($"SELECT * FROM TestPoint WHERE SuiteId = {suite.Id}");
 
         /// <summary>
         /// A work item's tags, which TFS keeps as one text, "a; b".

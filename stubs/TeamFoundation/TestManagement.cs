@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Microsoft.TeamFoundation.Framework.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using TeamFoundationStandIn;
 
@@ -16,6 +17,13 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         None,
         Passed,
         Failed
+    }
+
+    public enum TestResultState
+    {
+        Unspecified,
+        Pending,
+        Completed
     }
 
     public interface ITestManagementService
@@ -51,6 +59,22 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         string Name { get; }
         IStaticTestSuite RootSuite { get; }
         IEnumerable<ITestPoint> QueryTestPoints(string queryText);
+        ITestRun CreateTestRun(bool isAutomated);
+    }
+
+    public interface ITestRun
+    {
+        void AddTestPoint(ITestPoint testPoint, TeamFoundationIdentity tester);
+        void Save();
+        IEnumerable<ITestCaseResult> QueryResults();
+    }
+
+    public interface ITestCaseResult
+    {
+        int TestCaseId { get; }
+        TestOutcome Outcome { get; set; }
+        TestResultState State { get; set; }
+        void Save();
     }
 
     public interface ITestSuiteBase
@@ -191,7 +215,50 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
             var suite = data.Find(int.Parse(Regex.Match(queryText, @"SuiteId\s*=\s*(\d+)").Groups[1].Value));
             lock (suite)
             {
-                return suite.TestCases.Select(id => new TestPoint(id, suite.Outcomes.TryGetValue(id, out var outcome) ? outcome : TestOutcome.None)).ToList();
+                return suite.TestCases.Select(id => new TestPoint(suite, id, suite.Outcomes.TryGetValue(id, out var outcome) ? outcome : TestOutcome.None)).ToList();
+            }
+        }
+
+        public ITestRun CreateTestRun(bool isAutomated) => new TestRun();
+    }
+
+    /// <summary>
+    /// A run of test points; a result saved as completed becomes its point's most recent outcome.
+    /// </summary>
+    internal class TestRun : ITestRun
+    {
+        private readonly List<TestPoint> points = new List<TestPoint>();
+
+        public void AddTestPoint(ITestPoint testPoint, TeamFoundationIdentity tester) => points.Add((TestPoint)testPoint);
+
+        public void Save()
+        {
+        }
+
+        public IEnumerable<ITestCaseResult> QueryResults() => points.Select(p => new TestCaseResult(p)).ToList();
+    }
+
+    internal class TestCaseResult : ITestCaseResult
+    {
+        private readonly TestPoint point;
+
+        internal TestCaseResult(TestPoint point)
+        {
+            this.point = point;
+        }
+
+        public int TestCaseId => point.TestCaseId;
+        public TestOutcome Outcome { get; set; }
+        public TestResultState State { get; set; }
+
+        public void Save()
+        {
+            if (State == TestResultState.Completed)
+            {
+                lock (point.Suite)
+                {
+                    point.Suite.Outcomes[TestCaseId] = Outcome;
+                }
             }
         }
     }
@@ -288,12 +355,14 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
 
     internal class TestPoint : ITestPoint
     {
-        internal TestPoint(int testCaseId, TestOutcome outcome)
+        internal TestPoint(WorkItemData suite, int testCaseId, TestOutcome outcome)
         {
+            Suite = suite;
             TestCaseId = testCaseId;
             MostRecentResultOutcome = outcome;
         }
 
+        internal WorkItemData Suite { get; }
         public int TestCaseId { get; }
         public TestOutcome MostRecentResultOutcome { get; }
     }

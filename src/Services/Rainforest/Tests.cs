@@ -99,6 +99,21 @@ namespace RainforestExcavator.Services.Rainforest
             return Parse.Deserialize<Test>(response);
         }
 
+        /// <summary>
+        /// The test's results, one per run and browser.
+        /// </summary>
+        public static List<HistoryEntry> GetHistory(string testCaseId)
+        {
+            var headers = new Dictionary<string, string>
+            {
+                { "CLIENT_TOKEN", Session.GetRFClientToken() }
+            };
+
+            var response = HTTP.MakeRequest(System.Net.Http.HttpMethod.Get, Core.URIS.Rainforest.Tests.TestHistory.Replace("#", testCaseId), headers);
+
+            return Parse.Deserialize<List<HistoryEntry>>(response);
+        }
+
         public static Test UpdateSingle(Test test)
         {
             var headers = new Dictionary<string, string>
