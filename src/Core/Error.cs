@@ -24,6 +24,8 @@ namespace RainforestExcavator.Core
         FailedRunAbort,
         RunNotFinished,
         RunAborted,
-        NoRunResult
+        NoRunResult,
+        NoDataSeed,
+        SeedValueCountMismatch
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -21,7 +22,6 @@ namespace RainforestExcavator.Core
     /// </summary>
     public class Operations
     {
-        private const string SeedIssue = "Data seeding: compile the seed files, upload them as tabular variables";
 
         public TFS TFS { get; set; }
         public Session Session { get; set; }
@@ -391,9 +391,161 @@ namespace RainforestExcavator.Core
             return logic.Select((condition, i) => new Logic(condition.tag, condition.inclusive, i == logic.Count - 1 ? null : condition.@operator)).ToList();
         }
 
-        public void PurgeLocalFileRepo() => throw new NotImplementedException(SeedIssue);
-        public StateEnum GetAggregateState() => throw new NotImplementedException(SeedIssue);
-        public Task<List<ServiceException>> AggregateRfDataFiles(string projectName, IEnumerable<TestCaseTableData> tests) => throw new NotImplementedException(SeedIssue);
-        public Task<List<ServiceException>> UploadTabVarSet() => throw new NotImplementedException(SeedIssue);
+        /// <summary>
+        /// Empties SaveDir, UploadDir and the instructions file; a file held open is an IOException.
+        /// </summary>
+        public void PurgeLocalFileRepo()
+        {
+            foreach (var file in Directory.GetFiles(Filepaths.SaveDir).Concat(Directory.GetFiles(Filepaths.UploadDir)))
+            {
+                File.Delete(file);
+            }
+            File.Delete(Filepaths.VerbOutFile);
+        }
+
+        public StateEnum GetAggregateState()
+        {
+            return File.Exists(Filepaths.AggrStateFile) ? (StateEnum)int.Parse(File.ReadAllText(Filepaths.AggrStateFile)) : StateEnum.Start;
+        }
+
+        private static void SaveAggregateState(StateEnum state) => File.WriteAllText(Filepaths.AggrStateFile, ((int)state).ToString());
+
+        /// <summary>
+        /// Compiles the data seed of each test: its instructions, with the values put in, go to the
+        /// instructions file and its values to UploadDir as "TFS id.csv". Returns the failures, or
+        /// null when no test is given.
+        /// </summary>
+        public Task<List<ServiceException>> AggregateRfDataFiles(string projectName, IEnumerable<TestCaseTableData> tests)
+        {
+            if (tests == null || !tests.Any())
+            {
+                return null;
+            }
+
+            SaveAggregateState(StateEnum.Incomplete);
+            return Task.Run(() =>
+            {
+                var failures = new List<ServiceException>();
+                foreach (var test in tests)
+                {
+                    try
+                    {
+                        CompileDataSeed(projectName, test.Id);
+                    }
+                    catch (ServiceException e)
+                    {
+                        e.AffectedId = test.Id.ToString();
+                        failures.Add(e);
+                    }
+                }
+                SaveAggregateState(failures.Any() ? StateEnum.Incomplete : StateEnum.Ready);
+                return failures;
+            });
+        }
+
+        /// <summary>
+        /// A seed's first line names the test's values, the next holds them, and every later line
+        /// is an instruction in which ${name} stands for a value.
+        /// </summary>
+        private void CompileDataSeed(string projectName, int tfsId)
+        {
+            var shortName = Parse.ProjectNameToShortened(projectName).Value;
+            var seed = TFS.GetTestCase(tfsId).Attachments.FirstOrDefault(attachment => attachment.Name.EndsWith(".csv", StringComparison.OrdinalIgnoreCase))
+                ?? throw new ServiceException(Error.NoDataSeed);
+            var seedFile = Path.Combine(Filepaths.SaveDir, seed.Name);
+            seed.DownloadToFile(seedFile);
+
+            try
+            {
+                string[] names, values;
+                var instructions = new List<string>();
+                using (var reader = new StreamReader(seedFile))
+                {
+                    names = SeedCells(Process.GetFirstLine(reader));
+                    values = SeedCells(reader.ReadLine() ?? "");
+                    if (names.Length != values.Length)
+                    {
+                        throw new ServiceException(Error.SeedValueCountMismatch);
+                    }
+
+                    var valueOf = new Dictionary<string, string>();
+                    for (var i = 0; i < names.Length; i++)
+                    {
+                        valueOf[names[i].ToLower()] = values[i];
+                    }
+
+                    while (!reader.EndOfStream)
+                    {
+                        var line = reader.ReadLine();
+                        if (line.Trim(',').Trim() != string.Empty)
+                        {
+                            instructions.Add(Process.LineInjectHeaderValues(line, valueOf));
+                        }
+                    }
+                }
+
+                File.AppendAllLines(Filepaths.VerbOutFile, instructions.Select(instruction => $"{shortName},{tfsId},\"{instruction.Replace("\"", "\"\"")}\""));
+                File.WriteAllLines($"{Filepaths.UploadDir}{tfsId}.csv", new[] { string.Join(",", names), string.Join(",", values) });
+            }
+            finally
+            {
+                File.Delete(seedFile);
+            }
+        }
+
+        private static string[] SeedCells(string line) => line.Trim().TrimEnd(',').Split(',').Select(cell => cell.Trim()).ToArray();
+
+        /// <summary>
+        /// Uploads each compiled file of UploadDir as the tabular variable named by its TFS id,
+        /// creating or updating it, and removes the file. Returns the failures, or null when there
+        /// is nothing to upload.
+        /// </summary>
+        public Task<List<ServiceException>> UploadTabVarSet()
+        {
+            var files = Directory.GetFiles(Filepaths.UploadDir, "*.csv");
+            if (!files.Any())
+            {
+                return null;
+            }
+
+            return Task.Run(() =>
+            {
+                var failures = new List<ServiceException>();
+                foreach (var file in files)
+                {
+                    var tfsId = Path.GetFileNameWithoutExtension(file);
+                    try
+                    {
+                        var lines = File.ReadAllLines(file);
+                        var names = lines[0].Split(',');
+                        var values = lines[1].Split(',');
+                        var row = new Dictionary<string, string>();
+                        for (var i = 0; i < names.Length; i++)
+                        {
+                            row[names[i]] = values[i];
+                        }
+
+                        var data = new List<Dictionary<string, string>> { row };
+                        var existing = Generators.GetByName(tfsId);
+                        if (existing == null)
+                        {
+                            Generators.CreateTabular(tfsId, data);
+                        }
+                        else
+                        {
+                            Generators.UpdateTabular(existing, data);
+                        }
+                        File.Delete(file);
+                    }
+                    catch (ServiceException e)
+                    {
+                        e.AffectedId = tfsId;
+                        failures.Add(e);
+                    }
+                }
+                SaveAggregateState(failures.Any() ? StateEnum.Incomplete : StateEnum.Start);
+                return failures;
+            });
+        }
     }
 }

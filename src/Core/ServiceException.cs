@@ -29,7 +29,9 @@ namespace RainforestExcavator.Core
             { Error.FailedRunAbort, "Rainforest could not abort the run." },
             { Error.RunNotFinished, "The run has not finished yet; sync its results once it is complete." },
             { Error.RunAborted, "The run was aborted, so it has no results to sync." },
-            { Error.NoRunResult, "The test has no run result on that browser yet." }
+            { Error.NoRunResult, "The test has no run result on that browser yet." },
+            { Error.NoDataSeed, "The test case has no .csv data seed attachment." },
+            { Error.SeedValueCountMismatch, "The data seed's second line does not hold one value for each name of its first line." }
         };
 
         private readonly string message;
