@@ -37,6 +37,10 @@ namespace RainforestExcavator.UI
         public MainWindow()
         {
             InitializeComponent();
+            toRainforest = new Core.ToRainforest();
+            runsPage = new Core.RunsPage();
+            toRainforestFrame.Content = toRainforest;
+            runsFrame.Content = runsPage;
 
             // Must run after InitializeComponent so the named controls exist when view models
             // start using the window.
@@ -61,6 +65,9 @@ namespace RainforestExcavator.UI
         {
             //default tab is "ToRainforest"  
             Session.workingTab = ViewModelLocator.ToRFContentPageViewModel;
+            _customDialog = new CustomDialog();
+            Core.SignInControl _signInControl = new Core.SignInControl();
+            _customDialog.Content = _signInControl;
             // The && stops early, so the crowd-testing check runs only when the test management
             // connection succeeds.
             if (Session.VSTSConnect(Session.GetVSTSAcessToken()) && Session.CheckRFConnectivity())
@@ -79,7 +86,6 @@ namespace RainforestExcavator.UI
             else
             {
                 this.MetroDialogOptions.ColorScheme = MetroDialogColorScheme.Accented;
-                _customDialog = new CustomDialog();
                 MetroDialogSettings mySettings = new MetroDialogSettings()
                 {
                     AffirmativeButtonText = "OK",
@@ -88,8 +94,6 @@ namespace RainforestExcavator.UI
                     FirstAuxiliaryButtonText = "Cancel"
                 };
 
-                Core.SignInControl _signInControl = new Core.SignInControl();
-                _customDialog.Content = _signInControl;
                 _signInControl = signInControl;
                 await this.ShowMetroDialogAsync(_customDialog);
 
@@ -157,13 +161,35 @@ namespace RainforestExcavator.UI
 
             ViewModels.GenericDialogueViewModel genericDialogueViewModel = new ViewModels.GenericDialogueViewModel(confirmationCommand, cancellationCommand);
             genericDialogue.DataContext = genericDialogueViewModel;
-            genericDialogueViewModel.ConfirmationBtnContent = "Start";
-            genericDialogueViewModel.CancellationBtnContent = "Cancel";
-            genericDialogueViewModel.Header = "PayUp";
-            genericDialogueViewModel.Message = "This action will incur cost.  Do you want to proceed?";
+            genericDialogueViewModel.ConfirmationBtnContent = confirmationBtnContent;
+            genericDialogueViewModel.CancellationBtnContent = cancellationBtnContent;
+            genericDialogueViewModel.Header = header;
+            genericDialogueViewModel.Message = message;
 
             genericCustomDialog.Content = genericDialogue;
             this.ShowMetroDialogAsync(genericCustomDialog);
+        }
+
+        /// <summary>
+        /// Selections inside the tabs bubble up here too; only the tab control's own ones switch
+        /// the working tab, passing the content page view model held in the tab's Tag.
+        /// </summary>
+        private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource == sender)
+            {
+                ViewModelLocator.MainWindowViewModel.UpdateTabDataCommand.Execute(((TabItem)((TabControl)sender).SelectedItem).Tag);
+            }
+        }
+
+        private void SmartFolderNameTextBox_LostFocus(object sender, RoutedEventArgs e)
+        {
+            ViewModelLocator.DashboardContentPageViewModel.ResetSFCreationToggleCommand.Execute(null);
+        }
+
+        private void CustomVariableNameTextBox_LostFocus(object sender, RoutedEventArgs e)
+        {
+            ViewModelLocator.DashboardContentPageViewModel.ResetCVCreationToggleCommand.Execute(null);
         }
 
 

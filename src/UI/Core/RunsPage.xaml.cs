@@ -8,5 +8,10 @@ namespace RainforestExcavator.Core
         {
             InitializeComponent();
         }
+
+        private void TestCaseDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ViewModelLocator.RunsContentPageViewModel.UpdateSelectionCommand.Execute(null);
+        }
     }
 }
