@@ -22,7 +22,6 @@ namespace RainforestExcavator.Core
     /// </summary>
     public class Operations
     {
-
         public TFS TFS { get; set; }
         public Session Session { get; set; }
 
