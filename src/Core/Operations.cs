@@ -370,9 +370,9 @@ namespace RainforestExcavator.Core
 
         public IEnumerable<Generator> GetGenerators(string type) => Generators.GetAll().Where(generator => generator.generator_type == type);
 
-        public Task<Generator> CreateCustomVariable(string name, string description, Dictionary<string, string> data)
+        public Generator CreateCustomVariable(string name, string description, Dictionary<string, string> data)
         {
-            return Task.Run(() => Generators.CreateCustom(name, description, data));
+            return Generators.CreateCustom(name, description, data);
         }
 
         public Task<Generator> UpdateCustomVariable(int id, string name, string description, Dictionary<string, string> data)

@@ -15,7 +15,7 @@ namespace RainforestExcavator.Core
             { Error.HeaderVarDoesNotExist, "A data seed line uses a variable that its header does not name." },
             { Error.UnhandledProjectName, "The project has no Rainforest short name." },
             { Error.CustomVariableNameDescBlank, "A custom variable needs a name and a description." },
-            { Error.CustomVariableValueBlank, "Rainforest refused the variable: a value is blank." },
+            { Error.CustomVariableValueBlank, "Rainforest refused the variable: its name is taken already, or its name, description or a value is blank." },
             { Error.CustomVariableDoesNotExist, "The custom variable does not exist in Rainforest." },
             { Error.FailedRunStart, "Rainforest could not start the run." },
             { Error.EmptyExpectedResult, "A test step has no expected result." },

@@ -182,14 +182,20 @@ namespace RainforestExcavator.UI
             }
         }
 
-        private void SmartFolderNameTextBox_LostFocus(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// The user turns to an existing folder: creation ends, and the folder the list shows as
+        /// selected goes to the editor, even if the click picks it again.
+        /// </summary>
+        private void SmartFolderListView_GotFocus(object sender, RoutedEventArgs e)
         {
             ViewModelLocator.DashboardContentPageViewModel.ResetSFCreationToggleCommand.Execute(null);
+            smartFolderListView.GetBindingExpression(DataGrid.SelectedItemProperty).UpdateSource();
         }
 
-        private void CustomVariableNameTextBox_LostFocus(object sender, RoutedEventArgs e)
+        private void CustomVariablesDataGrid_GotFocus(object sender, RoutedEventArgs e)
         {
             ViewModelLocator.DashboardContentPageViewModel.ResetCVCreationToggleCommand.Execute(null);
+            customVariablesDataGrid.GetBindingExpression(DataGrid.SelectedItemProperty).UpdateSource();
         }
 
 

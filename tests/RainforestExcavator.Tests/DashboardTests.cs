@@ -89,7 +89,7 @@ namespace RainforestExcavator.Tests
         public async Task CustomVariableIsCreatedGivenARowUpdatedAndDeleted()
         {
             Generators.CreateTabular("4711", new List<Dictionary<string, string>> { new Dictionary<string, string> { { "user", "ann" } } });
-            var created = await operations.CreateCustomVariable("login", "Login user", new Dictionary<string, string> { { "user", "bob" } });
+            var created = operations.CreateCustomVariable("login", "Login user", new Dictionary<string, string> { { "user", "bob" } });
             Assert.Equal(new[] { "login" }, operations.GetGenerators("custom").Select(g => g.name));
 
             var data = created.data.ToDictionary(d => d.name, d => d.value);
@@ -107,8 +107,12 @@ namespace RainforestExcavator.Tests
         public async Task CustomVariableRefusalsAreServiceExceptions()
         {
             var row = new Dictionary<string, string> { { "user", "bob" } };
-            Assert.Equal(Error.CustomVariableNameDescBlank, (await Assert.ThrowsAsync<ServiceException>(() => operations.CreateCustomVariable("", "Login", row))).Error);
-            Assert.Equal(Error.CustomVariableValueBlank, (await Assert.ThrowsAsync<ServiceException>(() => operations.CreateCustomVariable("login", "Login", new Dictionary<string, string> { { "user", " " } }))).Error);
+            Assert.Equal(Error.CustomVariableNameDescBlank, Assert.Throws<ServiceException>(() => operations.CreateCustomVariable("", "Login", row)).Error);
+            Assert.Equal(Error.CustomVariableValueBlank, Assert.Throws<ServiceException>(() => operations.CreateCustomVariable("login", "Login", new Dictionary<string, string> { { "user", " " } })).Error);
+            var cards = operations.CreateCustomVariable("cards", "Cards", row);
+            Assert.Equal(Error.CustomVariableValueBlank, Assert.Throws<ServiceException>(() => operations.CreateCustomVariable("cards", "Other cards", row)).Error);
+            Assert.Single(operations.GetGenerators("custom"), g => g.name == "cards");
+            operations.DeleteGenerator(cards.id);
             Assert.Equal(Error.CustomVariableDoesNotExist, (await Assert.ThrowsAsync<ServiceException>(() => operations.UpdateCustomVariable(999, "login", "Login", row))).Error);
         }
 

@@ -146,7 +146,11 @@ namespace RainforestExcavator.UI.ViewModels
                 // Replacing the whole collection rather than editing it raises one change
                 // notification and rebinds the list.
                 Top20Runs = Operator.Operations.GetRainforestRuns(20).ToObservableCollection();
+                // The new list clears the grid's selection, which reaches SelectedCustomVariable;
+                // the variable being edited, or the New placeholder, is put back.
+                var editedVariable = SelectedCustomVariable;
                 AvailableCustomVariables = GetCurrentAvailableCustomVariables();
+                SelectedCustomVariable = editedVariable;
             }
         }
 
@@ -421,9 +425,9 @@ namespace RainforestExcavator.UI.ViewModels
         /// <param name="obj"></param>
         private void RemoveCondition(object obj)
         {
-            // Unlike AddCondition, no refresh follows, so the view relies on the logic list itself
-            // to report the removal.
+            // As in AddCondition, the refresh makes the view drop the removed row.
             SelectedSmartFolder.logic.Remove((Logic) obj);
+            RefreshSelectedSmartFolder();
         }
 
         /// <summary>
@@ -441,7 +445,7 @@ namespace RainforestExcavator.UI.ViewModels
         }
 
         /// <summary>
-        ///     Resets the toggle when title textbox is out of focus.
+        ///     Resets the toggle when the list of existing items takes focus.
         /// </summary>
         /// <param name="obj"></param>
         private void ResetSFCreationToggle(object obj)
@@ -591,8 +595,6 @@ namespace RainforestExcavator.UI.ViewModels
         {
             try
             {
-                // The result is not awaited here, so the success dialog appears before creation is
-                // confirmed, and a failure in the call is not caught by this block.
                 Operator.Operations.CreateCustomVariable(SelectedCustomVariable.name,
                     SelectedCustomVariable.description, customSet);
                 DialogManager.ShowMessageAsync(ViewModelLocator.MainWindowViewModel.MainWindow, "Operation Successful",
@@ -651,8 +653,6 @@ namespace RainforestExcavator.UI.ViewModels
                 // The toggle is cleared after the create call so the placeholder stops being
                 // treated as new.
                 CreateNewCVToggle = false;
-                // This reload can run before the un-awaited create has finished, so the new
-                // variable may not appear in the list yet.
                 AvailableCustomVariables =
                     Operator.Operations.GetGenerators("custom").ToObservableCollection();
             }
@@ -663,7 +663,7 @@ namespace RainforestExcavator.UI.ViewModels
         }
 
         /// <summary>
-        ///     Resets the toggle when title textbox is out of focus.
+        ///     Resets the toggle when the list of existing items takes focus.
         /// </summary>
         /// <param name="obj"></param>
         private void ResetCVCreationToggle(object obj)
