@@ -391,11 +391,12 @@ namespace RainforestExcavator.Core
         }
 
         /// <summary>
-        /// Empties SaveDir, UploadDir and the instructions file; a file held open is an IOException.
+        /// Empties what compiling writes: UploadDir and the instructions file; a file held open is an
+        /// IOException.
         /// </summary>
         public void PurgeLocalFileRepo()
         {
-            foreach (var file in Directory.GetFiles(Filepaths.SaveDir).Concat(Directory.GetFiles(Filepaths.UploadDir)))
+            foreach (var file in Directory.GetFiles(Filepaths.UploadDir))
             {
                 File.Delete(file);
             }

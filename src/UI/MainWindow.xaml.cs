@@ -16,8 +16,8 @@ namespace RainforestExcavator.UI
     public partial class MainWindow : MetroWindow
     {
         /// <summary>
-        /// Filled in elsewhere; PurgeRainforest in the admin settings view model reads the selected
-        /// rows from toRainforest's testCaseDataGrid, so it must be set before that command runs.
+        /// Created by the constructor; PurgeRainforest in the admin settings view model reads the
+        /// selected rows from toRainforest's testCaseDataGrid.
         /// </summary>
         public Core.ToRainforest toRainforest;
         public Core.RunsPage runsPage;

@@ -88,15 +88,23 @@ namespace RainforestExcavator.Tests
         }
 
         [Fact]
-        public async Task PurgeEmptiesTheLocalFiles()
+        public async Task PurgeEmptiesOnlyTheFilesTheProgramWrites()
         {
             await operations.AggregateRfDataFiles("ClientMgmt", seededRows);
-            File.WriteAllText(Path.Combine(Filepaths.SaveDir, "left.csv"), "x");
+            var usersFile = Path.Combine(Filepaths.SaveDir, "mine.csv");
+            File.WriteAllText(usersFile, "x");
+            try
+            {
+                operations.PurgeLocalFileRepo();
 
-            operations.PurgeLocalFileRepo();
-
-            Assert.False(File.Exists(Filepaths.VerbOutFile));
-            Assert.Empty(Directory.GetFiles(Filepaths.SaveDir).Concat(Directory.GetFiles(Filepaths.UploadDir)));
+                Assert.False(File.Exists(Filepaths.VerbOutFile));
+                Assert.Empty(Directory.GetFiles(Filepaths.UploadDir));
+                Assert.True(File.Exists(usersFile));
+            }
+            finally
+            {
+                File.Delete(usersFile);
+            }
         }
     }
 }

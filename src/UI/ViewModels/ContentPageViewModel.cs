@@ -237,12 +237,15 @@ namespace RainforestExcavator.UI.ViewModels
             timer.Start();
         }
         /// <summary>
-        /// Handler for the "UpdateRFUsage" message; the input string is ignored and only the step
-        /// cost of the current selection is recomputed.
+        /// Handler for the "UpdateRFUsage" message; the input string is ignored, and only the Runs
+        /// page, whose run panel sends it, recomputes the step cost of its selection.
         /// </summary>
         public void UpdateRFUsage(String input)
         {
-            SelectionUpdated();
+            if (Value.Equals("Runs"))
+            {
+                SelectionUpdated();
+            }
         }
 
         #region SmartFolder Data
