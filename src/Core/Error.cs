@@ -16,6 +16,7 @@ namespace RainforestExcavator.Core
         EmptyExpectedResult,
         SmartFolderTagBlank,
         FailedSmartFolderCreate,
+        FailedSmartFolderDelete,
         EnvironmentNotFound,
         EnvironmentAmbiguous,
         SmartFolderTagMissing,

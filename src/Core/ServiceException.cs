@@ -21,6 +21,7 @@ namespace RainforestExcavator.Core
             { Error.EmptyExpectedResult, "A test step has no expected result." },
             { Error.SmartFolderTagBlank, "Every condition of a smart folder needs a tag." },
             { Error.FailedSmartFolderCreate, "Rainforest could not create the smart folder." },
+            { Error.FailedSmartFolderDelete, "Rainforest could not delete the smart folder." },
             { Error.EnvironmentNotFound, "Rainforest has no environment named as the suite's env: tag." },
             { Error.EnvironmentAmbiguous, "Several Rainforest environments are named as the suite's env: tag." },
             { Error.SmartFolderTagMissing, "Error: No smart folder tag (SFID<folder id>) found." },

@@ -37,11 +37,13 @@ namespace RainforestExcavator.Services.Rainforest
             try
             {
                 // Deleting uses the same per-folder URI as updating, with "#" replaced by the
-                // folder id. Every exception is swallowed, so a failed delete is silent to
-                // callers.
+                // folder id. A refused delete reaches the caller as a ServiceException.
                 var response = HTTP.MakeRequest(System.Net.Http.HttpMethod.Delete, Core.URIS.Rainforest.Folders.UpdateFolder.Replace("#", folderId), headers);
             }
-            catch { }
+            catch (Core.HttpException e)
+            {
+                throw new ServiceException(Error.FailedSmartFolderDelete, folderId, e.Message);
+            }
         }
 
         public static List<Folder> GetAll()

@@ -51,9 +51,9 @@ namespace RainforestExcavator.Services.Rainforest
                 var response = HTTP.MakeRequest(System.Net.Http.HttpMethod.Post, Core.URIS.Rainforest.Generators.AllGenerators, headers, Parse.Serialize(json));
                 return Parse.Deserialize<Generator>(response);
             }
-            catch(Core.HttpException)
+            catch(Core.HttpException e)
             {
-                throw new ServiceException(Error.CustomVariableValueBlank);
+                throw new ServiceException(Error.CustomVariableValueBlank, null, e.Message);
             }
         }
 
@@ -133,9 +133,9 @@ namespace RainforestExcavator.Services.Rainforest
                 var response = HTTP.MakeRequest(System.Net.Http.HttpMethod.Put, Core.URIS.Rainforest.Generators.SingleGenerator.Replace("#", generator.id.ToString()), headers, Parse.Serialize(json));
                 return Parse.Deserialize<Generator>(response);
             }
-            catch (Core.HttpException)
+            catch (Core.HttpException e)
             {
-                throw new ServiceException(Error.CustomVariableValueBlank);
+                throw new ServiceException(Error.CustomVariableValueBlank, null, e.Message);
             }
         }
 

@@ -51,10 +51,10 @@ namespace RainforestExcavator.Services.Rainforest
 
             var parameters = HttpUtility.ParseQueryString(string.Empty);
 
-            // The tag list goes out under the "tests" key as one comma-joined value.
+            // The tag list goes out under the "tags" key as one comma-joined value.
             if (tagList != null)
             {
-                parameters.Add("tests", string.Join(",", tagList));
+                parameters.Add("tags", string.Join(",", tagList));
             }
 
             if (smartFolderId != null)

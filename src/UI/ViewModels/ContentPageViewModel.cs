@@ -408,7 +408,14 @@ namespace RainforestExcavator.UI.ViewModels
         {
             // After deletion SelectedSmartFolder still refers to the deleted folder, and
             // CanDeleteSmartFolder stays true.
-            Operator.Operations.DeleteSmartFolder(SelectedSmartFolder);
+            try
+            {
+                Operator.Operations.DeleteSmartFolder(SelectedSmartFolder);
+            }
+            catch (ServiceException e)
+            {
+                ViewModelLocator.MainWindowViewModel.MainWindow.ShowErrorDialog("Unexpected Operation Failure", e.Message);
+            }
             SmartFolders = Folders.GetAll().ToObservableCollection();
         }
 
