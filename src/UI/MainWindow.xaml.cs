@@ -94,7 +94,7 @@ namespace RainforestExcavator.UI
                     FirstAuxiliaryButtonText = "Cancel"
                 };
 
-                _signInControl = signInControl;
+                signInControl = _signInControl;
                 await this.ShowMetroDialogAsync(_customDialog);
 
             }

@@ -215,7 +215,7 @@ namespace RainforestExcavator.UI.Messenger
         {
             var actions =
                 from r in Dictionary
-                where r.Key.Context == context
+                where Equals(r.Key.Context, context)
                 select r.Value;
             // Actions are copied first so handlers can register or unregister during the send
             // without disturbing the loop.

@@ -67,6 +67,7 @@ namespace RainforestExcavator.UI.ViewModels
         private bool createNewSFToggle;
         private Operations.CustomTreeViewItem selectedTestSuite;
         private bool updateflicker;
+        private DispatcherTimer timer;
 
         internal bool showBrowserUpdate;
         internal bool updateBrowser;
@@ -230,8 +231,9 @@ namespace RainforestExcavator.UI.ViewModels
                 CreateNewSFToggle = false;
             }
 
-            // begin refresh cycle
-            var timer = new DispatcherTimer();
+            // begin refresh cycle; a later login replaces the timer rather than adding one
+            timer?.Stop();
+            timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(30);
             timer.Tick += RefreshOperation;
             timer.Start();
@@ -406,11 +408,12 @@ namespace RainforestExcavator.UI.ViewModels
         /// <param name="obj"></param>
         private void DeleteSmartFolder(object obj)
         {
-            // After deletion SelectedSmartFolder still refers to the deleted folder, and
-            // CanDeleteSmartFolder stays true.
+            // The deleted folder leaves the editor, so Delete waits for another folder to be
+            // picked.
             try
             {
                 Operator.Operations.DeleteSmartFolder(SelectedSmartFolder);
+                SelectedSmartFolder = null;
             }
             catch (ServiceException e)
             {
@@ -525,9 +528,8 @@ namespace RainforestExcavator.UI.ViewModels
             Operator.Operations.DeleteGenerator(SelectedCustomVariable.id);
             AvailableCustomVariables =
                 Operator.Operations.GetGenerators("custom").ToObservableCollection();
-            // Writes the field directly, so no change notification is raised and the view can keep
-            // showing the deleted variable.
-            selectedCustomVariable = null;
+            // The deleted variable leaves the editor.
+            SelectedCustomVariable = null;
         }
 
         /// <summary>

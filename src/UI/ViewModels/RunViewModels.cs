@@ -69,9 +69,14 @@ namespace RainforestExcavator.UI.ViewModels
         private void AbortAction(object obj)
         {
             // Takes the first suite tag containing "RUNID" and drops its first five characters to
-            // get the run id, for example "RUNID1234" gives "1234". With no such tag, Find returns
-            // null and Substring throws before the try block.
-            var runId = ViewModelLocator.RunsTestExplorerViewModel.SelectedTestSuite.suiteTags.Find(x => x.Contains("RUNID")).Substring(5);
+            // get the run id, for example "RUNID1234" gives "1234". With no suite or no such tag
+            // there is no run to abort.
+            var runId = ViewModelLocator.RunsTestExplorerViewModel.SelectedTestSuite?.suiteTags.Find(x => x.Contains("RUNID"))?.Substring(5);
+            if (runId == null)
+            {
+                DialogManager.ShowMessageAsync(ViewModelLocator.MainWindowViewModel.MainWindow, "Invalid Selection", "No suite with a started run is selected.");
+                return;
+            }
 
             // Only ServiceException is caught here; other failures from AbortRun propagate to the
             // caller.
@@ -444,7 +449,7 @@ namespace RainforestExcavator.UI.ViewModels
             catch (AggregateException ae)
             {
                 // Only HttpException is handled; any other inner exception is rethrown by Handle,
-                // which skips the reset below.
+                // after the reset below.
                 ae.Handle((e) =>
                 {
                     if (e is HttpException)
@@ -456,11 +461,13 @@ namespace RainforestExcavator.UI.ViewModels
                     return false;
                 });
             }
-
-            // The browser selection is cleared after every push, so each push needs a fresh
-            // choice.
-            IsBusy = false;
-            ResetAllBrowsers();
+            finally
+            {
+                // The browser selection is cleared after every push, so each push needs a fresh
+                // choice.
+                IsBusy = false;
+                ResetAllBrowsers();
+            }
         }
 
         public bool ShowBrowserUpdate

@@ -132,15 +132,23 @@ namespace RainforestExcavator.UI.ViewModels
          #endregion
 
          // Update TFS table view
-         contentPageViewModel.TFSTestCaseItems = await gridTask;
+         try
+         {
+            var rows = await gridTask;
+            // A suite selected while this one was loading keeps its own rows; these are dropped.
+            if (SelectedTestSuite != item) return;
+            contentPageViewModel.TFSTestCaseItems = rows;
+         }
+         catch (Exception e)
+         {
+            ViewModelLocator.MainWindowViewModel.MainWindow.ShowErrorDialog("Unexpected Operation Failure", e.Message);
+            return;
+         }
+         finally
+         {
+            ViewModelLocator.MainWindowViewModel.TaskManager.RemoveTask();
+         }
          #endregion
-
-         // If the grid load throws, the await above stops the method before RemoveTask, so the
-         // task counter stays raised.
-         ViewModelLocator.MainWindowViewModel.TaskManager.RemoveTask();
-         // Set again after the await because another selection made while loading may have
-         // replaced it.
-         SelectedTestSuite = item;
 
          if (contentPageViewModel.Equals(ViewModelLocator.RunsContentPageViewModel))
          {
