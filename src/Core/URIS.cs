@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-
 namespace RainforestExcavator.Core
 {
     static class URIS

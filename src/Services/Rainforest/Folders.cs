@@ -38,7 +38,7 @@ namespace RainforestExcavator.Services.Rainforest
             {
                 // Deleting uses the same per-folder URI as updating, with "#" replaced by the
                 // folder id. A refused delete reaches the caller as a ServiceException.
-                var response = HTTP.MakeRequest(System.Net.Http.HttpMethod.Delete, Core.URIS.Rainforest.Folders.UpdateFolder.Replace("#", folderId), headers);
+                HTTP.MakeRequest(System.Net.Http.HttpMethod.Delete, Core.URIS.Rainforest.Folders.UpdateFolder.Replace("#", folderId), headers);
             }
             catch (Core.HttpException e)
             {
@@ -48,7 +48,7 @@ namespace RainforestExcavator.Services.Rainforest
 
         public static List<Folder> GetAll()
         {
-            var all_folders = new List<Folder>();
+            var allFolders = new List<Folder>();
             var headers = new Dictionary<string, string>
             {
                 { "CLIENT_TOKEN", Session.GetRFClientToken() }
@@ -65,23 +65,21 @@ namespace RainforestExcavator.Services.Rainforest
                     $"{Core.URIS.Rainforest.Folders.GetAllFolders}?page={page}&page_size=100",
                     headers);
 
-                all_folders.AddRange(Parse.Deserialize<List<Folder>>(response));
+                allFolders.AddRange(Parse.Deserialize<List<Folder>>(response));
                 page++;
 
             } while (response != "[]");
 
-            return all_folders;
+            return allFolders;
         }
 
         public static Folder GetSingle(string folderId)
         {
-            Folder folder = new Folder();
-
             var headers = new Dictionary<string, string> { { "CLIENT_TOKEN", Session.GetRFClientToken() } };
 
             var response = HTTP.MakeRequest(
                 System.Net.Http.HttpMethod.Get,
-                $"{Core.URIS.Rainforest.Folders.GetSingleFolder.Replace("#", folderId)}?page={1}",
+                $"{Core.URIS.Rainforest.Folders.GetSingleFolder.Replace("#", folderId)}?page=1",
                 headers
             );
 

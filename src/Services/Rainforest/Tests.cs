@@ -37,12 +37,12 @@ namespace RainforestExcavator.Services.Rainforest
                 { "CLIENT_TOKEN", Session.GetRFClientToken() }
             };
 
-            var response = HTTP.MakeRequest(System.Net.Http.HttpMethod.Delete, Core.URIS.Rainforest.Tests.DeleteSingleTest.Replace("#", rfid), headers);
+            HTTP.MakeRequest(System.Net.Http.HttpMethod.Delete, Core.URIS.Rainforest.Tests.DeleteSingleTest.Replace("#", rfid), headers);
         }
 
         public static List<Test> GetAll(List<string> tagList = null, string smartFolderId = null)
         {
-            var all_tcs = new List<Test>();
+            var allTests = new List<Test>();
 
             var headers = new Dictionary<string, string>
             {
@@ -59,7 +59,7 @@ namespace RainforestExcavator.Services.Rainforest
 
             if (smartFolderId != null)
             {
-                parameters.Add("smart_folder_id", smartFolderId.ToString());
+                parameters.Add("smart_folder_id", smartFolderId);
             }
 
             int page = 1;
@@ -78,13 +78,13 @@ namespace RainforestExcavator.Services.Rainforest
                     headers
                 );
 
-                all_tcs.AddRange(Parse.Deserialize<List<Test>>(response));
+                allTests.AddRange(Parse.Deserialize<List<Test>>(response));
                 page++;
                 parameters.Remove("page");
 
             } while (response != "[]");
             
-            return all_tcs;
+            return allTests;
         }
         
         public static Test GetSingle(string testCaseId)

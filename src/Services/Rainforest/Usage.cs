@@ -1,6 +1,6 @@
 namespace RainforestExcavator.Services.Rainforest
 {
-    using global::RainforestExcavator.Services.Rainforest.JsonObjects;
+    using RainforestExcavator.Services.Rainforest.JsonObjects;
     using System.Collections.Generic;
 
     /// <summary>

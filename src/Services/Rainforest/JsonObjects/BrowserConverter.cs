@@ -26,7 +26,7 @@ namespace RainforestExcavator.Services.Rainforest.JsonObjects
 
             // Keeps only browsers whose state is exactly "enabled" (case-sensitive), so the target
             // member must accept a List<string>.
-            return ((JToken)jArray).ToObject<List<Browser>>()
+            return jArray.ToObject<List<Browser>>()
                 .Where(b => b.state == "enabled")
                 .Select(b => b.name)
                 .ToList();

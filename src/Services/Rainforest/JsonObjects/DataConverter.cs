@@ -24,8 +24,7 @@ namespace RainforestExcavator.Services.Rainforest.JsonObjects
             foreach (JProperty prop in array.Children<JObject>().Properties())
             {
                 // Non-string values are stored as their JSON text.
-                var temp = new Data(prop.Name, prop.Value.ToString());
-                data.Add(temp);
+                data.Add(new Data(prop.Name, prop.Value.ToString()));
             }
 
             return data;

@@ -2,8 +2,6 @@ namespace RainforestExcavator.Services.Rainforest.Objects
 {
     using RainforestExcavator.Services.Rainforest.JsonObjects;
     using System;
-    using System.Windows;
-    using System.Windows.Controls;
 
     /// <summary>
     /// Flattened row for the runs table; TotalTests is kept as text.
