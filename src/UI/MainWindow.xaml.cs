@@ -107,9 +107,9 @@ namespace RainforestExcavator.UI
         public void ShowErrorDialog(string title, List<ServiceException> errorList)
         {
             StringBuilder sb = new StringBuilder("The following Rainforest tests were not completed:\n\n");
-            foreach (ServiceException service in errorList)
+            foreach (ServiceException error in errorList)
             {
-                sb.Append(string.Format("{0}\t{1}\n", service.AffectedId, service.Message));
+                sb.Append(string.Format("{0}\t{1}\n", error.AffectedId, error.Message));
             }
 
             ShowErrorDialog(title, sb.ToString());
@@ -133,8 +133,8 @@ namespace RainforestExcavator.UI
 
             // _errorDialog is kept in a field because ErrorDialogContentViewModel's Dismiss hides
             // the dialog through it.
-            Core.ErrorDialogContent errorDialog = new Core.ErrorDialogContent();
-            _errorDialog.Content = errorDialog;
+            Core.ErrorDialogContent errorDialogContent = new Core.ErrorDialogContent();
+            _errorDialog.Content = errorDialogContent;
 
 
             ViewModelLocator.ErrorDialogContentViewModel.Title = title;

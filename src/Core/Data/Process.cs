@@ -101,10 +101,10 @@ namespace RainforestExcavator.Core.Data
 
             for (var i = 1; i < splitByWITH.Length; i++)
             {
-                var key = splitByWITH[i]
+                var keyAndValue = splitByWITH[i]
                     .Split(new[] { "AS" }, StringSplitOptions.RemoveEmptyEntries);
 
-                varMap.Add(key[0].Trim(), key[1].Trim());
+                varMap.Add(keyAndValue[0].Trim(), keyAndValue[1].Trim());
             }
         }
     }

@@ -56,7 +56,7 @@ namespace RainforestExcavator.UI.ViewModels
         private Folder selectedSmartFolder;
         private ObservableCollection<Folder> smartFolders;
         private TestCaseTableData selectedTestCaseItem;
-        private string value;
+        private string pageName;
         private int aggregateStatus;
         private int availableSteps;
         private ObservableCollection<RunInfo> top20Runs;
@@ -86,8 +86,8 @@ namespace RainforestExcavator.UI.ViewModels
         ///     Constructor for ContentPageViewModel
         ///     Accepts a View mode object
         /// </summary>
-        /// <param name="value"></param>
-        public ContentPageViewModel(string value)
+        /// <param name="pageName"></param>
+        public ContentPageViewModel(string pageName)
         {
             // Both subscriptions are registered before Operator is created, so a message delivered
             // during construction would reach handlers that use a null Operator.
@@ -103,9 +103,9 @@ namespace RainforestExcavator.UI.ViewModels
             // call goes through Operator.Operations.
             Operator = new Operator();
 
-            // Value decides which branches run in OnUpdateListMessageReceived and
+            // PageName decides which branches run in OnUpdateListMessageReceived and
             // RefreshOperation, so it is set before any login message can arrive.
-            Value = value;
+            PageName = pageName;
             AggregateStatus = 0;
             LoadCommand();
         }
@@ -142,7 +142,7 @@ namespace RainforestExcavator.UI.ViewModels
         {
             // Called by the 30-second timer; only the "Dashboard" page reloads its run list and
             // custom variables, while the other pages ignore the tick.
-            if (Value.Equals("Dashboard"))
+            if (PageName.Equals("Dashboard"))
             {
                 // Replacing the whole collection rather than editing it raises one change
                 // notification and rebinds the list.
@@ -160,13 +160,13 @@ namespace RainforestExcavator.UI.ViewModels
         /// <summary>
         ///     Wrapper property for Page, used for determinging which TabItem panel to load
         /// </summary>
-        public string Value
+        public string PageName
         {
-            get => value;
+            get => pageName;
             set
             {
-                this.value = value;
-                RaisePropertyChanged("Value");
+                pageName = value;
+                RaisePropertyChanged("PageName");
             }
         }
 
@@ -215,14 +215,14 @@ namespace RainforestExcavator.UI.ViewModels
             SmartFolders = Folders.GetAll().ToObservableCollection();
             AvailableCustomVariables = GetCurrentAvailableCustomVariables();
 
-            if (Value.Equals("Runs"))
+            if (PageName.Equals("Runs"))
             {
                 var usageStats = Operator.Operations.GetAccountUsage();
                 // Remaining steps are the credit limit minus credits used, e.g. 1000 - 250 = 750;
                 // the result can be negative if usage is over the limit.
                 AvailableSteps = usageStats.credit_limit - usageStats.credits_used;
             }
-            if (Value.Equals("Dashboard"))
+            if (PageName.Equals("Dashboard"))
             {
                 Top20Runs = Operator.Operations.GetRainforestRuns(20).ToObservableCollection();
                 // Clearing both toggles leaves the Dashboard editors showing existing items, not
@@ -244,7 +244,7 @@ namespace RainforestExcavator.UI.ViewModels
         /// </summary>
         public void UpdateRFUsage(String input)
         {
-            if (Value.Equals("Runs"))
+            if (PageName.Equals("Runs"))
             {
                 SelectionUpdated();
             }
@@ -585,11 +585,11 @@ namespace RainforestExcavator.UI.ViewModels
         {
             try
             {
-                var tmp = await Operator.Operations.UpdateCustomVariable(SelectedCustomVariable.id,
+                var updatedVariable = await Operator.Operations.UpdateCustomVariable(SelectedCustomVariable.id,
                     SelectedCustomVariable.name, SelectedCustomVariable.description, customSet);
                 AvailableCustomVariables = GetCurrentAvailableCustomVariables();
                 // Selects the object returned by the service, so the editor shows the saved state.
-                SelectedCustomVariable = tmp;
+                SelectedCustomVariable = updatedVariable;
                 DialogManager.ShowMessageAsync(ViewModelLocator.MainWindowViewModel.MainWindow, "Operation Successful",
                     "Custom variable was updated successfully.");
             }

@@ -59,10 +59,10 @@ namespace RainforestExcavator.UI.ViewModels
 
                 // The dialog is hidden before StartRun so the run's own message dialogs are not
                 // stacked beneath it.
-                Action<object> primaryAction1 = b => { ViewModelLocator.MainWindowViewModel.MainWindow.HideMetroDialogAsync(genericCustomDialog); this.StartRun(); };
-                Action<object> closeAction1 = b => { ViewModelLocator.MainWindowViewModel.MainWindow.HideMetroDialogAsync(genericCustomDialog); };
+                Action<object> startAction = b => { ViewModelLocator.MainWindowViewModel.MainWindow.HideMetroDialogAsync(genericCustomDialog); this.StartRun(); };
+                Action<object> cancelAction = b => { ViewModelLocator.MainWindowViewModel.MainWindow.HideMetroDialogAsync(genericCustomDialog); };
 
-                ViewModelLocator.MainWindowViewModel.MainWindow.ShowGenericDialogue(genericCustomDialog, "Start", "Cancel", "Attention: ", "This action will incur cost.  Do you want to proceed?", new CustomCommand(primaryAction1), new CustomCommand(closeAction1));
+                ViewModelLocator.MainWindowViewModel.MainWindow.ShowGenericDialogue(genericCustomDialog, "Start", "Cancel", "Attention: ", "This action will incur cost.  Do you want to proceed?", new CustomCommand(startAction), new CustomCommand(cancelAction));
             }
         }
 
@@ -383,7 +383,7 @@ namespace RainforestExcavator.UI.ViewModels
             this.contentPageViewModel = contentPageViewModel;
             UpdateBrowser = false;
             ShowBrowserUpdate = showUpdateBrowserToggle;
-            RunButtonValue = contentPageViewModel.Value;
+            RunButtonValue = contentPageViewModel.PageName;
             // Clears any browser flags left on the shared content page by an earlier use.
             ResetAllBrowsers();
             this.LoadCommand();
@@ -435,11 +435,11 @@ namespace RainforestExcavator.UI.ViewModels
                 // .Result blocks the UI thread until the copy finishes, so IsBusy changes may not
                 // render in the meantime. Failures arrive wrapped in AggregateException. A
                 // non-empty result is a list of per-item failures.
-                var xx = contentPageViewModel.Operator.Operations.CopyTestToRainforest(selectedIds, this.contentPageViewModel.GenerateBrowserSet()).Result;
+                var failures = contentPageViewModel.Operator.Operations.CopyTestToRainforest(selectedIds, this.contentPageViewModel.GenerateBrowserSet()).Result;
 
-                if (xx.Any())
+                if (failures.Any())
                 {
-                    ViewModelLocator.MainWindowViewModel.MainWindow.ShowErrorDialog("Operation Completed With Failures", xx);
+                    ViewModelLocator.MainWindowViewModel.MainWindow.ShowErrorDialog("Operation Completed With Failures", failures);
                 }
                 else
                 {

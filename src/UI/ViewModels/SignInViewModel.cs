@@ -45,7 +45,7 @@ namespace RainforestExcavator.UI.ViewModels
 
         private void LoadCommand()
         {
-            this.SignInCommand = new CustomCommand(this.tfsConnect);
+            this.SignInCommand = new CustomCommand(this.SignIn);
             this.SignOutCommand = new CustomCommand(this.Disconnect, this.canDisconnect);
             this.CancelCommand = new CustomCommand(this.cancelSignIn);
             this.ClearVSTSTokenCommand = new CustomCommand(this.ClearVSTSToken, this.canClearVSTSToken);
@@ -92,7 +92,7 @@ namespace RainforestExcavator.UI.ViewModels
             ViewModelLocator.MainWindowViewModel.MainWindow.ShowMetroDialogAsync(ViewModelLocator.MainWindowViewModel.MainWindow._customDialog);
         }
 
-        private async void tfsConnect(object obj)
+        private async void SignIn(object obj)
         {
             // The RF token is stored before it is checked, so a bad RF token stays in the session
             // even when sign-in fails.

@@ -106,11 +106,11 @@ namespace RainforestExcavator.UI.ViewModels
             // whose name is the message shown and whose second argument is 0.
             SelectedSuiteEnvironment = this.contentPageViewModel.Operator.Operations.FindEnvironmentMatch(item.suiteTags.Find(x => x.ToLower().Contains("env:"))) ?? new Environment("Error: No environment tag found.", 0);
          }
-         catch (ServiceException m)
+         catch (ServiceException e)
          {
             // A ServiceException does not stop the grid load. Its message is stored in place of an
             // environment so the view can show it.
-            SelectedSuiteEnvironment = new Environment(m.Message, 0);
+            SelectedSuiteEnvironment = new Environment(e.Message, 0);
          }
 
          #region Run Data Visuals
