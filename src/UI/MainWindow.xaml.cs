@@ -86,14 +86,6 @@ namespace RainforestExcavator.UI
             else
             {
                 this.MetroDialogOptions.ColorScheme = MetroDialogColorScheme.Accented;
-                MetroDialogSettings mySettings = new MetroDialogSettings()
-                {
-                    AffirmativeButtonText = "OK",
-                    AnimateShow = true,
-                    NegativeButtonText = "Go away!",
-                    FirstAuxiliaryButtonText = "Cancel"
-                };
-
                 signInControl = _signInControl;
                 await this.ShowMetroDialogAsync(_customDialog);
 
@@ -123,14 +115,6 @@ namespace RainforestExcavator.UI
         {
             this.MetroDialogOptions.ColorScheme = MetroDialogColorScheme.Accented;
             _errorDialog = new CustomDialog();
-            MetroDialogSettings mySettings = new MetroDialogSettings()
-            {
-                AffirmativeButtonText = "OK",
-                AnimateShow = true,
-                NegativeButtonText = "Go away!",
-                FirstAuxiliaryButtonText = "Cancel"
-            };
-
             // _errorDialog is kept in a field because ErrorDialogContentViewModel's Dismiss hides
             // the dialog through it.
             Core.ErrorDialogContent errorDialogContent = new Core.ErrorDialogContent();
@@ -149,14 +133,6 @@ namespace RainforestExcavator.UI
         public void ShowGenericDialogue(CustomDialog genericCustomDialog, string confirmationBtnContent, string cancellationBtnContent, string header, string message, CustomCommand confirmationCommand, CustomCommand cancellationCommand)
         {
             this.MetroDialogOptions.ColorScheme = MetroDialogColorScheme.Accented;
-            MetroDialogSettings mySettings = new MetroDialogSettings()
-            {
-                AffirmativeButtonText = "OK",
-                AnimateShow = true,
-                NegativeButtonText = "Go away!",
-                FirstAuxiliaryButtonText = "Cancel"
-            };
-
             Core.GenericDialogue genericDialogue = new Core.GenericDialogue();
 
             ViewModels.GenericDialogueViewModel genericDialogueViewModel = new ViewModels.GenericDialogueViewModel(confirmationCommand, cancellationCommand);

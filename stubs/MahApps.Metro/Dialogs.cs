@@ -15,10 +15,6 @@ namespace MahApps.Metro.Controls.Dialogs
 
     public class MetroDialogSettings
     {
-        public string AffirmativeButtonText { get; set; }
-        public string NegativeButtonText { get; set; }
-        public string FirstAuxiliaryButtonText { get; set; }
-        public bool AnimateShow { get; set; }
         public MetroDialogColorScheme ColorScheme { get; set; }
     }
 

@@ -981,10 +981,7 @@ namespace RainforestExcavator.UI.ViewModels
         /// </summary>
         internal ObservableCollection<Generator> GetCurrentAvailableCustomVariables()
         {
-            var availableCustomVariables =
-                new ObservableCollection<Generator>(Operator.Operations.GetGenerators("custom"));
-
-            return availableCustomVariables;
+            return new ObservableCollection<Generator>(Operator.Operations.GetGenerators("custom"));
         }
     }
 

@@ -95,7 +95,7 @@ namespace RainforestExcavator.UI.ViewModels
             {
                 PieSeries pieSeries = new PieSeries
                 {
-                    Title = keyValuePair.Key.ToString(),
+                    Title = keyValuePair.Key,
                     Values = new ChartValues<ObservableValue> { new ObservableValue(keyValuePair.Value) },
                     DataLabels = true
                 };

@@ -13,13 +13,12 @@ namespace RainforestExcavator.UI.ViewModels
     {
         public MainWindow MainWindow;
 
-        public global::RainforestExcavator.Core.TaskManager TaskManager;
+        public TaskManager TaskManager;
 
         #region Properties
 
         private bool isPaneOpen;
         private bool isAdmin;
-        private string purge;
         public ICommand UpdateTabDataCommand { get; set; }
         public ICommand OpenAdminPanelCommand { get; set; }
 

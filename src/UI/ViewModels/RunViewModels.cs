@@ -140,7 +140,7 @@ namespace RainforestExcavator.UI.ViewModels
             {
                 // The returned run id is not kept; the refresh below is what picks up the suite's
                 // new RUNID tag.
-                var runId = await ViewModelLocator.RunsContentPageViewModel.Operator.Operations.CreateRun(ViewModelLocator.RunsTestExplorerViewModel.SelectedTestSuite.suiteId, rfIds, browserList, this.Description);
+                await ViewModelLocator.RunsContentPageViewModel.Operator.Operations.CreateRun(ViewModelLocator.RunsTestExplorerViewModel.SelectedTestSuite.suiteId, rfIds, browserList, this.Description);
             }
             catch (ServiceException e)
             {
@@ -452,9 +452,8 @@ namespace RainforestExcavator.UI.ViewModels
                 // after the reset below.
                 ae.Handle((e) =>
                 {
-                    if (e is HttpException)
+                    if (e is HttpException httpException)
                     {
-                        HttpException httpException = e as HttpException;
                         ViewModelLocator.MainWindowViewModel.MainWindow.ShowErrorDialog("Unexpected Operation Failure", $"An HTTP {httpException.CallType} call caused an unresolvable error. Please report to tools team.\nuri : {httpException.Uri}");
                         return true;
                     }

@@ -91,7 +91,7 @@ namespace RainforestExcavator.UI.ViewModels
       internal async void PopulateTestCase(object sender)
       {
          if (sender == null) return;
-         var item = (sender as CustomTreeViewItem);
+         var item = sender as CustomTreeViewItem;
          SelectedTestSuite = item;
 
          ViewModelLocator.MainWindowViewModel.TaskManager.AddTask();
@@ -355,7 +355,7 @@ namespace RainforestExcavator.UI.ViewModels
       {
          ViewModelLocator.MainWindowViewModel.TaskManager.AddTask();
          var projectList = await this.contentPageViewModel.Operator.Operations.GetProjects();
-         Project = projectList.ToList().ToObservableCollection<Project>();
+         Project = projectList.ToObservableCollection();
          ViewModelLocator.MainWindowViewModel.TaskManager.RemoveTask();
       }
       #endregion
